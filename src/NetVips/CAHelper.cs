@@ -1,0 +1,227 @@
+using System;
+using System.Linq;
+using System.Text;
+using MediaBrowser.Model.Logging;
+using NetVips;
+using static NetVips.Enums;
+using CoverArt.Entities;
+using CoverArt.Drawing;
+
+namespace CoverArt.NetVips
+{
+    /// <summary>
+    /// Static NetVips helpers for masking, compositing, resizing and rotating images.
+    /// </summary>
+    public static class CAHelper
+    {
+        /// <summary>
+        /// A pixel is white space when its first three bands are all 255, or when a fourth band
+        /// exists and is 0; at least three bands are required.
+        /// </summary>
+        private static bool IsWhiteSpace(double[] color)
+        {
+            return (color[0] == 255 && color[1] == 255 && color[2] == 255) || (color.Length > 3 && color[3] == 0);
+        }
+
+        private static bool IsAllWhiteRow(Image bmp, int row)
+        {
+            for (int i = 0; i < bmp.Width; ++i)
+            {
+                if (!IsWhiteSpace(bmp.Getpoint(i, row)))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        private static bool IsAllWhiteColumn(Image bmp, int col)
+        {
+            for (int i = 0; i < bmp.Height; ++i)
+            {
+                if (!IsWhiteSpace(bmp.Getpoint(col, i)))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Bounds are half-open: with 100 rows where rows 0-4 and 95-99 are white, topmost is 5 and
+        /// bottommost is 95, giving a height of 90. For an all-white image topmost ends at Height
+        /// and bottommost at 0.
+        /// </summary>
+        private static Image CropWhiteSpace(Image bitmap)
+        {
+            int topmost = 0;
+            for (int row = 0; row < bitmap.Height; ++row)
+            {
+                if (!IsAllWhiteRow(bitmap, row))
+                {
+                    break;
+                }
+                topmost = row + 1;
+            }
+
+            int bottommost = bitmap.Height;
+            for (int row = bitmap.Height - 1; row >= 0; --row)
+            {
+                if (!IsAllWhiteRow(bitmap, row))
+                {
+                    break;
+                }
+                bottommost = row;
+            }
+
+            int leftmost = 0;
+            int rightmost = bitmap.Width;
+            for (int col = 0; col < bitmap.Width; ++col)
+            {
+                if (!IsAllWhiteColumn(bitmap, col))
+                {
+                    break;
+                }
+                leftmost = col + 1;
+            }
+
+            for (int col = bitmap.Width - 1; col >= 0; --col)
+            {
+                if (!IsAllWhiteColumn(bitmap, col))
+                {
+                    break;
+                }
+                rightmost = col;
+            }
+
+            // DestIn keeps the canvas only where the mask rectangle, anchored at 0,0, is opaque.
+            string overlay = GetSvgRectangle(rightmost - leftmost, bottommost - topmost, 10);
+            Image canvas = bitmap.Copy();
+            using (Image border = Image.NewFromBuffer(overlay, "", Access.Sequential))
+            {
+                canvas.Composite(border, BlendMode.DestIn);
+                return canvas;
+            }
+        }
+
+        public static Image Rotate3D(Image image, int rotation, ILogger logger)
+        {
+            return image.Copy();
+        }
+
+        public static Image Skew3D(Image image, SkewRatios skew)
+        {
+            return image.Copy();
+        }
+
+        public static void DrawImage(ref Image destination, Image source, Rectangle destinationRect, Rectangle sourceRect, ILogger logger)
+        {
+            Image Part = source.Crop(sourceRect.X, sourceRect.Y, sourceRect.Width, sourceRect.Height);
+            destination = destination.Composite(Part, BlendMode.Over, destinationRect.X, destinationRect.Y);
+            Part.Dispose();
+        }
+
+        public static void DrawImage(ref Image destination, Image source, Rectangle rect, ILogger logger)
+        {
+            DrawImage(ref destination, source, rect.X, rect.Y, rect.Width, rect.Height, logger);
+        }
+
+        /// <summary>
+        /// A 400x200 source drawn at 100x100 gives ratios 4 and 2, so it is resized by 0.25
+        /// horizontally and 0.5 vertically.
+        /// </summary>
+        private static void DrawImage(ref Image destination, Image source, int x, int y, float width, float height, ILogger logger)
+        {
+            // First resize the overlay image to the correct width,height
+
+            double widthRatio = (double)source.Width / width;
+            double heightRatio = (double)source.Height / height;
+
+            Image Part = source.Resize(1 / widthRatio, null, null, 1 / heightRatio);
+            // An opaque alpha band is added so a three-band result can be inserted into a
+            // four-band destination.
+            if (Part.Bands == 3)
+            {
+                Part = Part.Bandjoin(new[] { 255 });
+            }
+            destination = destination.Insert(Part, x, y);
+            Part.Dispose();
+        }
+
+        public static Image GetNewTransparentImage(int width, int height)
+        {
+            byte[] pixel = { 0, 0, 0, 255 };
+            byte[] data = Enumerable.Repeat(pixel, width * height).SelectMany(col => col).ToArray();
+            Image image = Image.NewFromMemory(data, width, height, 3, BandFormat.Uchar);
+            return image.BandAnd();
+        }
+
+        /// <summary>
+        /// The destination region under the source is blended with it and inserted back, so
+        /// transparent source pixels show the destination; the source must fit inside the
+        /// destination at x,y.
+        /// </summary>
+        public static void DrawImage(ref Image destination, Image source, int x, int y, ILogger logger)
+        {
+            using (Image dimensions = destination.Crop(x, y, source.Width, source.Height))
+            {
+                Image part = dimensions.Composite(source, BlendMode.Over);
+                destination = destination.Insert(part, x, y);
+                part.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Pixels outside the rounded rectangle become transparent; cofactor is the corner radius
+        /// in pixels.
+        /// </summary>
+        public static Image RoundCorners(Image wand, int cofactor)
+        {
+            // the mask base on the user source image
+            string overlay = GetSvgRectangle(wand.Width, wand.Height, cofactor);
+            
+            Image source = wand.Copy(wand.Width, wand.Height);
+            using (Image border = Image.NewFromBuffer(overlay, "", Access.Sequential))
+            {
+                return source.Composite(border, BlendMode.DestIn);
+            }
+        }
+
+        public static string GetSvgRectangle(int width, int height, int cofactor = 10)
+        {
+            StringBuilder sb = new StringBuilder("<?xml version='1.0' encoding='UTF-8' standalone='no'?>");
+            sb.Append($"<svg xmlns='http://www.w3.org/2000/svg' version='1.1' width='{width}' height='{height}'");
+            sb.Append(" shape-rendering='geometricPrecision' preserveAspectRatio='xMidYMid meet'>");
+            // Only rx is set, so SVG uses the same value for ry.
+            sb.Append($" <rect width='{width}' height='{height}' rx='{cofactor}' />");
+            sb.Append("</svg>");
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// The size is the rotated bounding box: 100x50 at 90 degrees gives 50 wide and 100 high.
+        /// </summary>
+        public static Image RotateImage(Image bitmap, float angle)
+        {
+            double radians = Math.PI * angle / 180.0;
+
+            int width = Convert.ToInt32(
+                Math.Abs(bitmap.Width * Math.Cos(radians) + bitmap.Height * Math.Sin(radians)));
+
+            int height = Convert.ToInt32(
+                Math.Abs(bitmap.Height * Math.Cos(radians) - bitmap.Width * Math.Sin(radians)));
+
+            Image rotatedImage = bitmap.Copy(width, height);
+            
+            bitmap.Rotate(angle);
+
+            bitmap.Affine(new[] { 0.0, -1.0, 1.0, 0.0 });
+            return rotatedImage;
+        }
+
+        public static Image RotateImage90(Image bitmap)
+        {
+            return RotateImage(bitmap, 90);
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using MediaBrowser.Controller.Drawing;
+using MediaBrowser.Controller.Entities;
+using MediaBrowser.Model.Entities;
+using NetVips;
+
+namespace CoverArt.NetVips
+{
+    internal class CoverArtBoxsetEnhancer : CoverArtBaseEnhancer
+    {
+        public CoverArtBoxsetEnhancer(IImageProcessor imageProcessor) : base(imageProcessor)
+        {
+        }
+
+        protected override Image EnhanceImageAsyncInternal(BaseItem item, Image originalImage, ImageType imageType, int imageIndex)
+        {
+            // The profile is picked by the item's path, so box sets in different folders can be
+            // decorated differently.
+            var profile = Plugin.Config.GetProfile(item.Path);
+
+            Logger.Debug("CoverArt will treat {0}", item.PrimaryImagePath);
+            // The frame type is the fixed name "BoxSet", not derived from the item.
+            return EnhanceImage(originalImage, profile, Entities.CAItemType.Boxset, "BoxSet", item);
+        }
+    }
+}
