@@ -6,7 +6,7 @@ using CoverArt.Entities;
 using MediaBrowser.Common.Extensions;
 using MediaBrowser.Model.Logging;
 using NetVips;
-using NetVips.Enums;
+using static NetVips.Enums;
 
 namespace CoverArt.NetVips
 {
