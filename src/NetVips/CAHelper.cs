@@ -150,10 +150,10 @@ namespace CoverArt.NetVips
 
         public static Image GetNewTransparentImage(int width, int height)
         {
-            byte[] pixel = { 0, 0, 0, 255 };
+            byte[] pixel = { 0, 0, 0, 0 };
             byte[] data = Enumerable.Repeat(pixel, width * height).SelectMany(col => col).ToArray();
-            Image image = Image.NewFromMemory(data, width, height, 3, BandFormat.Uchar);
-            return image.BandAnd();
+            Image image = Image.NewFromMemory(data, width, height, 4, BandFormat.Uchar);
+            return image.Copy(interpretation: Interpretation.Srgb);
         }
 
         /// <summary>

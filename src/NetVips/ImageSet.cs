@@ -830,7 +830,7 @@ namespace CoverArt.NetVips
             // Pixels where the label is non-zero take the colour (240, 248, 255) and the rest take
             // 0. The result is tagged sRGB and cast to 8-bit before compositing.
             using (label)
-            using (var mask = label.Ifthenelse(new[] { 240, 248, 255 }, 0)
+            using (var mask = label.Ifthenelse(new[] { 240, 248, 255, 255 }, 0)
                 .Copy(interpretation: Interpretation.Srgb)
                 .Cast(BandFormat.Uchar))
             {

@@ -18,6 +18,7 @@ namespace MediaBrowser.Controller.Entities
     {
         private readonly Dictionary<ImageType, string> _images = new Dictionary<ImageType, string>();
 
+        public Guid Id { get; } = Guid.NewGuid();
         public string Name { get; set; }
         public string Path { get; set; }
         public int Width { get; set; }

@@ -277,7 +277,7 @@ namespace MediaBrowser.Controller.Drawing
                 return inputPath;
             }
 
-            var key = (inputPath + File.GetLastWriteTimeUtc(inputPath).Ticks + enhancer.GetConfigurationCacheKey(item, imageType) + imageIndex).GetMD5().ToString("N");
+            var key = (item.Id.ToString() + inputPath + File.GetLastWriteTimeUtc(inputPath).Ticks + enhancer.GetConfigurationCacheKey(item, imageType) + imageIndex).GetMD5().ToString("N");
             var outputPath = Path.Combine(_appPaths.CachePath, "enhanced-images", key + ".png");
             if (!File.Exists(outputPath))
             {
