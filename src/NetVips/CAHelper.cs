@@ -106,12 +106,36 @@ namespace CoverArt.NetVips
 
         public static Image Rotate3D(Image image, int rotation, ILogger logger)
         {
-            return image.Copy();
+            return Skew3D(image, CommonHelper.GetSkew(rotation));
         }
 
+        /// <summary>
+        /// The image mapped in perspective onto the skew's four corners, at its own size; what
+        /// lies outside them is transparent.
+        /// </summary>
         public static Image Skew3D(Image image, SkewRatios skew)
         {
-            return image.Copy();
+            double w = image.Width, h = image.Height;
+
+            // Projective map of the unit square onto TL, TR, BR, BL (Heckbert's square-to-quad).
+            double x0 = skew.TLx * w, y0 = skew.TLy * h, x1 = skew.TRx * w, y1 = skew.TRy * h;
+            double x2 = skew.BRx * w, y2 = skew.BRy * h, x3 = skew.BLx * w, y3 = skew.BLy * h;
+            double sx = x0 - x1 + x2 - x3, sy = y0 - y1 + y2 - y3;
+            double dx1 = x1 - x2, dx2 = x3 - x2, dy1 = y1 - y2, dy2 = y3 - y2;
+            double den = dx1 * dy2 - dx2 * dy1;
+            double g = (sx * dy2 - dx2 * sy) / den, k = (dx1 * sy - sx * dy1) / den;
+            double a = x1 - x0 + g * x1, b = x3 - x0 + k * x3, c = x0, d = y1 - y0 + g * y1, e = y3 - y0 + k * y3, f = y0;
+
+            // Each output pixel reads the source where the inverse map (the adjugate) sends it.
+            using (Image xy = Image.Xyz(image.Width, image.Height))
+            {
+                Image x = xy[0], y = xy[1];
+                Image q = x * (d * k - e * g) + y * (b * g - a * k) + (a * e - b * d);
+                Image u = (x * (e - f * k) + y * (c * k - b) + (b * f - c * e)) / q * w;
+                Image v = (x * (f * g - d) + y * (a - c * g) + (c * d - a * f)) / q * h;
+                Image source = image.HasAlpha() ? image : image.Bandjoin(255);
+                return source.Mapim(u.Bandjoin(v));
+            }
         }
 
         public static void DrawImage(ref Image destination, Image source, Rectangle destinationRect, Rectangle sourceRect, ILogger logger)
@@ -144,7 +168,7 @@ namespace CoverArt.NetVips
             {
                 Part = Part.Bandjoin(new[] { 255 });
             }
-            destination = destination.Insert(Part, x, y);
+            destination = destination.Composite(Part, BlendMode.Over, x, y);
             Part.Dispose();
         }
 
@@ -211,7 +235,7 @@ namespace CoverArt.NetVips
             int height = Convert.ToInt32(
                 Math.Abs(bitmap.Height * Math.Cos(radians) - bitmap.Width * Math.Sin(radians)));
 
-            Image rotatedImage = bitmap.Copy(width, height);
+            Image rotatedImage = bitmap.Rotate(angle);
             
             bitmap.Rotate(angle);
 
