@@ -59,6 +59,22 @@ namespace CoverArt.Entities
         }
 
         /// <summary>
+        /// The projective map of the unit square onto the skew's corners in a width x height image
+        /// (Heckbert's square-to-quad), as its matrix entries a, b, c, d, e, f, g, h with i = 1:
+        /// (s, t) goes to ((a s + b t + c) / (g s + h t + 1), (d s + e t + f) / (g s + h t + 1)).
+        /// </summary>
+        public static double[] GetProjection(SkewRatios skew, double width, double height)
+        {
+            double x0 = skew.TLx * width, y0 = skew.TLy * height, x1 = skew.TRx * width, y1 = skew.TRy * height;
+            double x2 = skew.BRx * width, y2 = skew.BRy * height, x3 = skew.BLx * width, y3 = skew.BLy * height;
+            double sx = x0 - x1 + x2 - x3, sy = y0 - y1 + y2 - y3;
+            double dx1 = x1 - x2, dx2 = x3 - x2, dy1 = y1 - y2, dy2 = y3 - y2;
+            double den = dx1 * dy2 - dx2 * dy1;
+            double g = (sx * dy2 - dx2 * sy) / den, h = (dx1 * sy - sx * dy1) / den;
+            return new[] { x1 - x0 + g * x1, x3 - x0 + h * x3, x0, y1 - y0 + g * y1, y3 - y0 + h * y3, y0, g, h };
+        }
+
+        /// <summary>
         /// The extension test ignores case; a name without an extension never matches.
         /// </summary>
         public static bool IsMusic(string filename)

@@ -116,15 +116,8 @@ namespace CoverArt.NetVips
         public static Image Skew3D(Image image, SkewRatios skew)
         {
             double w = image.Width, h = image.Height;
-
-            // Projective map of the unit square onto TL, TR, BR, BL (Heckbert's square-to-quad).
-            double x0 = skew.TLx * w, y0 = skew.TLy * h, x1 = skew.TRx * w, y1 = skew.TRy * h;
-            double x2 = skew.BRx * w, y2 = skew.BRy * h, x3 = skew.BLx * w, y3 = skew.BLy * h;
-            double sx = x0 - x1 + x2 - x3, sy = y0 - y1 + y2 - y3;
-            double dx1 = x1 - x2, dx2 = x3 - x2, dy1 = y1 - y2, dy2 = y3 - y2;
-            double den = dx1 * dy2 - dx2 * dy1;
-            double g = (sx * dy2 - dx2 * sy) / den, k = (dx1 * sy - sx * dy1) / den;
-            double a = x1 - x0 + g * x1, b = x3 - x0 + k * x3, c = x0, d = y1 - y0 + g * y1, e = y3 - y0 + k * y3, f = y0;
+            double[] m = CommonHelper.GetProjection(skew, w, h);
+            double a = m[0], b = m[1], c = m[2], d = m[3], e = m[4], f = m[5], g = m[6], k = m[7];
 
             // Each output pixel reads the source where the inverse map (the adjugate) sends it.
             using (Image xy = Image.Xyz(image.Width, image.Height))

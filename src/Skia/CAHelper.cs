@@ -60,18 +60,9 @@ namespace CoverArt.Skia
         {
             float w = source.Width, h = source.Height;
 
-            // Projective map of the unit square onto TL, TR, BR, BL (Heckbert's square-to-quad).
-            double x0 = skew.TLx * w, y0 = skew.TLy * h, x1 = skew.TRx * w, y1 = skew.TRy * h;
-            double x2 = skew.BRx * w, y2 = skew.BRy * h, x3 = skew.BLx * w, y3 = skew.BLy * h;
-            double sx = x0 - x1 + x2 - x3, sy = y0 - y1 + y2 - y3;
-            double dx1 = x1 - x2, dx2 = x3 - x2, dy1 = y1 - y2, dy2 = y3 - y2;
-            double den = dx1 * dy2 - dx2 * dy1;
-            double g = (sx * dy2 - dx2 * sy) / den, k = (dx1 * sy - sx * dy1) / den;
-
-            var quad = new SKMatrix(
-                (float)(x1 - x0 + g * x1), (float)(x3 - x0 + k * x3), (float)x0,
-                (float)(y1 - y0 + g * y1), (float)(y3 - y0 + k * y3), (float)y0,
-                (float)g, (float)k, 1);
+            // Projective map of the unit square onto TL, TR, BR, BL.
+            var m = CommonHelper.GetProjection(skew, w, h);
+            var quad = new SKMatrix((float)m[0], (float)m[1], (float)m[2], (float)m[3], (float)m[4], (float)m[5], (float)m[6], (float)m[7], 1);
             var matrix = SKMatrix.Concat(quad, SKMatrix.CreateScale(1 / w, 1 / h));
 
             var bitmap = GetNewTransparentImage(source.Width, source.Height);
