@@ -295,7 +295,7 @@ namespace CoverArt.Entities
                                   String.Join("|", TypeMap.Select(m => m.Key + m.Value)) +
                                   (boxset != null ? OldestCoverFirst.ToString() + boxset.GetItems(new InternalItemsQuery {Limit = 0}).TotalRecordCount : "") +
                                   (imageType == ImageType.Banner ? EnhanceBanners.ToString() : "") +
-                                  String.Join("|", Overlays.Values.Select(o => o.Path + o.Position)) +
+                                  String.Join("|", Overlays.Values.Select(o => o.Path + o.Position + String.Join(",", o.IncludeTypes))) +
                                   (Overlays.Any() ? CustomOverlayPath + Plugin.OverlayChangeRev : "") + (item == null ? ServerEntryPoint.Instance.Registered.ToString() ?? "" : item.ContainsTag(ProfileDefinition.IgnoreTag) ? "true" : "")
                                   ;
             // Hashing with MD5 gives the key a fixed length however many settings are joined.

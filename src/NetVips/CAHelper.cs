@@ -134,7 +134,7 @@ namespace CoverArt.NetVips
         public static void DrawImage(ref Image destination, Image source, Rectangle destinationRect, Rectangle sourceRect, ILogger logger)
         {
             Image Part = source.Crop(sourceRect.X, sourceRect.Y, sourceRect.Width, sourceRect.Height);
-            destination = destination.Composite(Part, BlendMode.Over, destinationRect.X, destinationRect.Y);
+            DrawImage(ref destination, Part, destinationRect, logger);
             Part.Dispose();
         }
 
@@ -174,18 +174,12 @@ namespace CoverArt.NetVips
         }
 
         /// <summary>
-        /// The destination region under the source is blended with it and inserted back, so
-        /// transparent source pixels show the destination; the source must fit inside the
-        /// destination at x,y.
+        /// The source is blended over the destination at x,y, so transparent source pixels show
+        /// the destination; what lies outside the destination is left out.
         /// </summary>
         public static void DrawImage(ref Image destination, Image source, int x, int y, ILogger logger)
         {
-            using (Image dimensions = destination.Crop(x, y, source.Width, source.Height))
-            {
-                Image part = dimensions.Composite(source, BlendMode.Over);
-                destination = destination.Insert(part, x, y);
-                part.Dispose();
-            }
+            destination = destination.Composite(source, BlendMode.Over, x, y);
         }
 
         /// <summary>

@@ -930,7 +930,23 @@ namespace CoverArt.Skia
                     break;
 
                 case "OpenCase":
+                    Is3D = true;
+                    Skew = new SkewRatios(0, 0.144, 1, 0, 0.2, 1, .95, 0.75);
+                    FrameOnTop = true;
+                    RootPosition = new Rectangle(70, 72, 510, 769);
+                    RoundCorners = true;
+                    _frameFactories = InternalOpenCase;
+                    break;
+
                 case "OpenCaseDiscs":
+                    Is3D = true;
+                    FrameOnTop = true;
+                    RootPosition = new Rectangle(34, 84, 478, 683);
+                    Skew = new SkewRatios(0, 0.04, 1, 0, 0, .95, 1, 1);
+                    _frameFactories = InternalMultiCase3D;
+                    ChildImageType = ChildImageType.Disc;
+                    break;
+
                 case "MetroCase":
                 case "MetroCaseCDs":
                     Is3D = false;
