@@ -118,7 +118,7 @@ namespace MediaBrowser.Controller.Entities
 
         public List<MediaSourceInfo> GetMediaSources(bool enablePathSubstitution)
         {
-            return new[] { this }.Concat(AlternateVersions).Select(v => new MediaSourceInfo { Path = v.Path, MediaStreams = v.MediaStreams }).ToList();
+            return new[] { this }.Concat(AlternateVersions).Select(v => new MediaSourceInfo { MediaStreams = v.MediaStreams }).ToList();
         }
 
         public List<MediaSourceInfo> GetMediaSources(bool enablePathSubstitution, bool fillChapters)

@@ -45,7 +45,6 @@ namespace MediaBrowser.Model.Dto
 {
     public class MediaSourceInfo
     {
-        public string Path { get; set; }
         public List<MediaStream> MediaStreams { get; set; } = new List<MediaStream>();
         public MediaStream VideoStream => MediaStreams.FirstOrDefault(s => s.Type == MediaStreamType.Video);
     }

@@ -30,7 +30,7 @@ namespace MediaBrowser.Model.Logging
         ILogger GetLogger(string name);
     }
 
-    /// <summary>Writes each line to the console; debug lines only when Verbose is set.</summary>
+    /// <summary>Writes each line to the console's error stream.</summary>
     public class ConsoleLogger : ILogger, ILogManager
     {
         private readonly string _name;
@@ -40,14 +40,9 @@ namespace MediaBrowser.Model.Logging
             _name = name;
         }
 
-        public static bool Verbose { get; set; }
-
         public ILogger GetLogger(string name) => new ConsoleLogger(name);
 
-        public void Debug(string message, params object[] paramList)
-        {
-            if (Verbose) Write("Debug", message, paramList);
-        }
+        public void Debug(string message, params object[] paramList) => Write("Debug", message, paramList);
 
         public void Info(string message, params object[] paramList) => Write("Info", message, paramList);
 
