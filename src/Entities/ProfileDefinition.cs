@@ -336,7 +336,7 @@ namespace CoverArt.Entities
             {
                 imageSet = GetImageSet("Person");
             }
-            else if (item is MediaBrowser.Controller.Entities.Audio.MusicAlbum)
+            else if (item is MediaBrowser.Controller.Entities.Audio.MusicAlbum || item is MediaBrowser.Controller.Entities.Audio.Audio)
             {
                 imageSet = GetImageSet("Album");
             }
@@ -347,6 +347,14 @@ namespace CoverArt.Entities
             else if (item is Trailer)
             {
                 imageSet = GetImageSet("Trailer");
+            }
+            else if (item is MediaBrowser.Controller.Entities.TV.Episode)
+            {
+                imageSet = GetImageSet("Episode");
+            }
+            else if (item is Game)
+            {
+                imageSet = GetImageSet("Game");
             }
             else if (item is Video)
             {

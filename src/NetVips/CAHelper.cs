@@ -94,13 +94,13 @@ namespace CoverArt.NetVips
                 rightmost = col;
             }
 
-            // DestIn keeps the canvas only where the mask rectangle, anchored at 0,0, is opaque.
+            // The canvas is cut to those bounds, and DestIn keeps it only where the mask rectangle,
+            // anchored at 0,0, is opaque.
             string overlay = GetSvgRectangle(rightmost - leftmost, bottommost - topmost, 10);
-            Image canvas = bitmap.Copy();
+            Image canvas = bitmap.Crop(leftmost, topmost, rightmost - leftmost, bottommost - topmost);
             using (Image border = Image.NewFromBuffer(overlay, "", Access.Sequential))
             {
-                canvas.Composite(border, BlendMode.DestIn);
-                return canvas;
+                return canvas.Composite(border, BlendMode.DestIn);
             }
         }
 
@@ -217,10 +217,10 @@ namespace CoverArt.NetVips
             double radians = Math.PI * angle / 180.0;
 
             int width = Convert.ToInt32(
-                Math.Abs(bitmap.Width * Math.Cos(radians) + bitmap.Height * Math.Sin(radians)));
+                Math.Abs(bitmap.Width * Math.Cos(radians)) + Math.Abs(bitmap.Height * Math.Sin(radians)));
 
             int height = Convert.ToInt32(
-                Math.Abs(bitmap.Height * Math.Cos(radians) - bitmap.Width * Math.Sin(radians)));
+                Math.Abs(bitmap.Height * Math.Cos(radians)) + Math.Abs(bitmap.Width * Math.Sin(radians)));
 
             Image rotatedImage = bitmap.Rotate(angle);
             

@@ -74,7 +74,7 @@ namespace CoverArt.NetVips
             {
                 using (var newImage = this.EnhanceImageAsyncInternal(item, iHelper, imageType, imageIndex))
                 {
-                    using (var sw = File.OpenWrite(outputPath))
+                    using (var sw = File.Create(outputPath))
                     {
                         if (!sw.CanWrite)
                         {
@@ -799,7 +799,9 @@ namespace CoverArt.NetVips
                                 // Badges are laid out left to right on a 650x400 transparent
                                 // strip. origin.X ends at the total width and height at the
                                 // tallest badge.
-                                overlayImage = overlayImage.Insert(pattern, x: origin.X, y: origin.Y);
+                                Image strip = overlayImage.Insert(pattern, x: origin.X, y: origin.Y);
+                                overlayImage.Dispose();
+                                overlayImage = strip;
                                 height = Math.Max(height, pattern.Height);
                                 origin.X += pattern.Width;
                                 imageLoaded = true;
@@ -817,7 +819,9 @@ namespace CoverArt.NetVips
             {
                 // The explicit image resets width and height to its own size. Callers pass an
                 // empty path list with it, so the source area is exactly that image.
-                overlayImage = overlayImage.Insert(explicitImage, x: origin.X, y: origin.Y);
+                Image strip = overlayImage.Insert(explicitImage, x: origin.X, y: origin.Y);
+                overlayImage.Dispose();
+                overlayImage = strip;
                 height = explicitImage.Height;
                 origin.X = explicitImage.Width;
                 imageLoaded = true;
@@ -853,9 +857,9 @@ namespace CoverArt.NetVips
                 Rectangle overlayRect = new Rectangle(0, 0, origin.X, height);
 
                 CAHelper.DrawImage(ref work, overlayImage, overlayArea, overlayRect, Logger);
-
-                overlayImage.Dispose();
             }
+
+            overlayImage.Dispose();
         }
 
         /// <summary>
@@ -971,7 +975,12 @@ namespace CoverArt.NetVips
                             int y = realImage.Height;
                             Rectangle caseRect = new Rectangle((int)(x * 0.1), (int)(y * 0.3), (int)(x * 0.9), (int)(y * 0.7));
                             CAHelper.DrawImage(ref realImage, returnImage, caseRect, Logger);
+                            returnImage.Dispose();
                             returnImage = realImage;
+                        }
+                        else
+                        {
+                            realImage.Dispose();
                         }
 
                         break;
@@ -993,7 +1002,7 @@ namespace CoverArt.NetVips
                     int cdImgWidth = realImage.Width + xAdjust;
                     returnImage = CAHelper.GetNewTransparentImage(cdImgWidth, realImage.Height);
 
-                    if (style == "OCDiscs")
+                    if (style == "OpenCaseDiscs")
                     {
                         using (Image casebk = Decode(CoverArt.Plugin.Instance.GetExtractedResourceFilePath("caseback")))
                         {
@@ -1025,6 +1034,7 @@ namespace CoverArt.NetVips
 
                     //and overlay real image
                     CAHelper.DrawImage(ref returnImage, realImage, 0, 0, Logger);
+                    realImage.Dispose();
                     break;
 
                 case "CaseCDs":
@@ -1272,11 +1282,11 @@ namespace CoverArt.NetVips
                 return "DVD";
             }
 
-            // With no path the fallback "dummy.default" yields "default", which is returned
-            // lowercase. Any other extension is uppercased, so "film.mkv" gives "MKV".
-            var ext = Path.GetExtension(work.Path ?? "dummy.default") ?? ".default";
+            // With no path, or a path without an extension, the result is "default", which is
+            // returned lowercase. Any other extension is uppercased, so "film.mkv" gives "MKV".
+            var ext = Path.GetExtension(work.Path ?? "dummy.default");
 
-            var containerType = ext.Substring(1);
+            var containerType = string.IsNullOrEmpty(ext) ? "default" : ext.Substring(1);
 
             if (!string.Equals(containerType, "default"))
                 return containerType.ToUpper();

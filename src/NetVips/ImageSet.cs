@@ -154,9 +154,12 @@ namespace CoverArt.NetVips
                         catch (Exception)
                         {
                         }
-                        // On a first build the temp file is returned rather than the cache path.
-                        // The caller still gets the image even when the copy above failed.
-                        return Image.NewFromFile(pathTemp);
+                        // On a first build the image is read from the temp file into memory and the
+                        // temp file is deleted. The caller still gets the image even when the copy
+                        // above failed.
+                        var image = Image.NewFromBuffer(File.ReadAllBytes(pathTemp));
+                        ServerEntryPoint.Instance.FileSystem.DeleteFile(pathTemp);
+                        return image;
                     }
                 }
             }
@@ -819,7 +822,7 @@ namespace CoverArt.NetVips
             string text, string font)
         {
             var textToDraw = text;
-            var fontY = GetFontParam(BaseImageSet.SubtitleFont);
+            var fontY = GetFontParam(font);
 
             // The label is rendered to rect's size and then centred by Gravity on a canvas 10
             // pixels narrower and shorter than the target. For example, on a 300x60 target the

@@ -101,7 +101,11 @@ namespace CoverArt.Skia
             ServerEntryPoint.Instance.FileSystem.CopyFile(path, tempCopy, true);
 
             ServerEntryPoint.Instance.Logger.Debug("Creating new SKFileStream with temp path {0}", tempCopy);
-            return new SKFileStream(tempCopy);
+            var tempStream = new SKFileStream(tempCopy);
+            // The open stream still reads the copy once its name is deleted. Where an open file
+            // can't be deleted (Windows), the copy stays behind.
+            try { ServerEntryPoint.Instance.FileSystem.DeleteFile(tempCopy); } catch (IOException) { }
+            return tempStream;
         }
 
         /// <summary>
@@ -150,11 +154,14 @@ namespace CoverArt.Skia
                                                 origin = codec.EncodedOrigin;
                                                 return bitmap;
                                             }
+                                            bitmap.Dispose();
                                             throw new Exception("Skia error - pixels pointer is zero");
                                         }
+                                        bitmap.Dispose();
                                         throw new Exception("Skia error - bitmapInfo is empty");
                                     }
                                 }
+                                bitmap?.Dispose();
                                 throw new Exception("Skia error - bitmap is null or empty");
                             }
                             throw new Exception("Skia error - codecInfo is empty");
@@ -1210,7 +1217,12 @@ namespace CoverArt.Skia
                         // spanning 90% by 70%.
                         var newSize = new Rectangle((int)(nW * 0.1), (int)(nH * 0.3), (int)(nW * 0.9), (int)(nH * 0.7));
                         realImage.DrawImage(reworkImage, newSize);
+                        reworkImage.Dispose();
                         reworkImage = realImage;
+                    }
+                    else
+                    {
+                        realImage.Dispose();
                     }
                     break;
                 case "Discs":
@@ -1230,7 +1242,7 @@ namespace CoverArt.Skia
                     var hr = style == "OpenCaseDiscs" ? 50 : 140;
                     var nWidth = realImage.Width + hr;
                     reworkImage = CAHelper.GetNewTransparentImage(nWidth, realImage.Height);
-                    if (style == "OCDiscs")
+                    if (style == "OpenCaseDiscs")
                     {
                         using (var caseBack = Decode(Plugin.Instance.GetExtractedResourceFilePath("caseback")))
                         {
@@ -1271,6 +1283,7 @@ namespace CoverArt.Skia
                     }
 
                     reworkImage.DrawImage(realImage, 0, 0);
+                    realImage.Dispose();
                     break;
 
                 case "CaseCDs":
@@ -1557,8 +1570,9 @@ namespace CoverArt.Skia
             if (string.Equals(video.Container, MediaContainer.BlurayIso.ToString(), StringComparison.OrdinalIgnoreCase)) return "BD";
             if (string.Equals(video.Container, MediaContainer.DvdIso.ToString(), StringComparison.OrdinalIgnoreCase)) return "DVD";
 
-            // if all else fails, return extension
-            var ext = (Path.GetExtension(video.Path ?? "dummy.default") ?? ".default").Substring(1);
+            // if all else fails, return extension; none gives "default"
+            var ext = Path.GetExtension(video.Path ?? "dummy.default");
+            ext = string.IsNullOrEmpty(ext) ? "default" : ext.Substring(1);
             return ext == "default" ? ext : ext.ToUpper();
         }
 

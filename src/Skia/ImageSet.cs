@@ -181,9 +181,11 @@ namespace CoverArt.Skia
                         {
                         }
                         // The factory's bitmap was disposed when its using block ended, so the
-                        // result is decoded from the temp file. This still works when the copy
-                        // above failed.
-                        return CoverArtBaseEnhancer.Decode(tempFile);
+                        // result is decoded from the temp file, which is then deleted. This still
+                        // works when the copy above failed.
+                        var decoded = CoverArtBaseEnhancer.Decode(tempFile);
+                        FileSystem.DeleteFile(tempFile);
+                        return decoded;
                     }
                 }
             }
@@ -851,6 +853,10 @@ namespace CoverArt.Skia
                                 }
                                 using (var pixmap = new SKPixmap(bitmap.Info, pixels)) if (!pixmap.Encode(stream, CoverArtBaseEnhancer.DetectFormat(outputPath), 100))
                                 {
+                                    // The partial file is removed, so it is never taken for a
+                                    // finished frame.
+                                    stream.Dispose();
+                                    FileSystem.DeleteFile(outputPath);
                                     throw new Exception($"SKPixmap.Encode failed to {outputPath}");
                                 }
                             }

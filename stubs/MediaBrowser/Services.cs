@@ -69,6 +69,7 @@ namespace MediaBrowser.Model.IO
         IEnumerable<string> GetFilePaths(string path, bool recursive);
         void CreateDirectory(string path);
         void CopyFile(string source, string target, bool overwrite);
+        void DeleteFile(string path);
         string GetDirectoryName(string path);
     }
 
@@ -80,6 +81,7 @@ namespace MediaBrowser.Model.IO
             Directory.EnumerateFiles(path, "*", recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly);
         public void CreateDirectory(string path) => Directory.CreateDirectory(path);
         public void CopyFile(string source, string target, bool overwrite) => File.Copy(source, target, overwrite);
+        public void DeleteFile(string path) => File.Delete(path);
         public string GetDirectoryName(string path) => Path.GetDirectoryName(path);
     }
 }

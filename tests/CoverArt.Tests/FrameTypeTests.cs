@@ -68,6 +68,7 @@ namespace CoverArtTests
         // extension, or "default"
         [InlineData(null, null, "theora", 0, "/m/film.mkv", false, "MKV")]
         [InlineData(null, null, "theora", 0, null, false, "default")]
+        [InlineData(null, null, "theora", 0, "/m/film", false, "default")]
         [InlineData(null, null, null, 0, null, true, "default")]
         public void Video_FrameTypeRules(string display, string container, string codec, int width, string path, bool coverByDefinition, string expected)
         {

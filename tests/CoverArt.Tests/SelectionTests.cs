@@ -129,6 +129,23 @@ namespace CoverArtTests
             Assert.Equal(changes, Key(movie) != before);
         }
 
+        [Theory]
+        [InlineData("Episode", null, "Episode")]
+        [InlineData("Game", "SnesGame", "Game")]
+        [InlineData("Audio", null, "Album")]
+        public void CacheKey_ChangesWithTheImageSetThatDrawsTheItem(string itemType, string display, string setKey)
+        {
+            var item = ExampleHost.CreateItem(itemType).With(TestHost.Image(400, 600, 200, 30, 30));
+            item.DisplayMediaType = display;
+            var before = Key(item);
+
+            var profile = new ProfileDefinition();
+            profile.ImageSets[setKey] = new ImageSetDef { ImageSetName = "Case" };
+            Plugin.Config.Profiles["default"] = profile;
+
+            Assert.NotEqual(before, Key(item));
+        }
+
         [Fact]
         public void CacheKey_IgnoresCoverByDefinitionForThumbs()
         {
