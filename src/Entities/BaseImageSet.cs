@@ -52,8 +52,8 @@ namespace CoverArt.Entities
 
         // Rotation and SkewAngle
         public SkewRatios Skew = new SkewRatios(0, 0, .9, .055, 0, 1, .9, .945);
-        public int MultiIindicatorXOffset = 90;
-        public int MultiindicatorY = 25;
+        public int MultiIndicatorXOffset = 90;
+        public int MultiIndicatorY = 25;
 
         public string Name { get; protected set; }
 

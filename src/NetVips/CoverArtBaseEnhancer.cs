@@ -435,8 +435,8 @@ namespace CoverArt.NetVips
                         {
                             CAHelper.DrawImage(ref work,
                                 multiver,
-                                newSize.Width - imageSet.MultiIindicatorXOffset,
-                                imageSet.MultiindicatorY,
+                                newSize.Width - imageSet.MultiIndicatorXOffset,
+                                imageSet.MultiIndicatorY,
                                 Logger);
                         }
                     }

@@ -691,7 +691,7 @@ namespace CoverArt.Skia
                     {
                         using (var multiImage = Decode(Plugin.Instance.GetExtractedResourceFilePath("multi_ver")))
                         {
-                            newImage.DrawImage(multiImage, newSize.Width - set.MultiIindicatorXOffset, set.MultiindicatorY);
+                            newImage.DrawImage(multiImage, newSize.Width - set.MultiIndicatorXOffset, set.MultiIndicatorY);
                         }
                     }
                 }

@@ -919,8 +919,8 @@ namespace CoverArt.Skia
                     FrameOnTop = false;
                     RootPosition = new Rectangle(0, 77, 574, 642);
                     ChildImageType = ChildImageType.Disc;
-                    MultiIindicatorXOffset = 75;
-                    MultiindicatorY = 10;
+                    MultiIndicatorXOffset = 75;
+                    MultiIndicatorY = 10;
                     _frameFactories = InternalFlatCase;
                     break;
 
@@ -930,8 +930,8 @@ namespace CoverArt.Skia
                     FrameOnTop = false;
                     RequiresTransparency = false;
                     RootPosition = new Rectangle(0, 77, 574, 642);
-                    MultiIindicatorXOffset = 75;
-                    MultiindicatorY = 10;
+                    MultiIndicatorXOffset = 75;
+                    MultiIndicatorY = 10;
                     _frameFactories = InternalFlatCase;
                     break;
 
@@ -960,8 +960,8 @@ namespace CoverArt.Skia
                     RequiresTransparency = false;
                     RootPosition = new Rectangle(3, 65, 641, 829);
                     DrawSeasonNumber = true;
-                    MultiIindicatorXOffset = 65;
-                    MultiindicatorY = 8;
+                    MultiIndicatorXOffset = 65;
+                    MultiIndicatorY = 8;
                     _frameFactories = InternalMetroCase;
                     break;
 
@@ -970,8 +970,8 @@ namespace CoverArt.Skia
                     FrameOnTop = true;
                     RootPosition = CaseRectangle3D;
                     _frameFactories = InternalCase3D;
-                    MultiIindicatorXOffset = 75;
-                    MultiindicatorY = 20;
+                    MultiIndicatorXOffset = 75;
+                    MultiIndicatorY = 20;
                     break;
 
                 case "SpineCase":
@@ -1072,7 +1072,7 @@ namespace CoverArt.Skia
                     FrameOnTop = true;
                     RoundCorners = false;
                     RootPosition = new Rectangle(75, 25, 470, 668);
-                    MultiindicatorY = 35;
+                    MultiIndicatorY = 35;
                     _frameFactories = InternalClearCase;
                     break;
 
