@@ -70,13 +70,13 @@ namespace CoverArt.NetVips
         /// </summary>
         public Task EnhanceImageAsync(BaseItem item, string inputPath, string outputPath, MediaBrowser.Model.Entities.ImageType imageType, int imageIndex)
         {
-            using (var iHelper = Image.NewFromFile(inputPath)) // this is our input image helper
+            using (var originalImage = Image.NewFromFile(inputPath))
             {
-                using (var newImage = this.EnhanceImageAsyncInternal(item, iHelper, imageType, imageIndex))
+                using (var newImage = this.EnhanceImageAsyncInternal(item, originalImage, imageType, imageIndex))
                 {
-                    using (var sw = File.Create(outputPath))
+                    using (var outputStream = File.Create(outputPath))
                     {
-                        if (!sw.CanWrite)
+                        if (!outputStream.CanWrite)
                         {
                             throw new Exception($"Output stream is not valid for {outputPath}");
                         }
@@ -85,7 +85,7 @@ namespace CoverArt.NetVips
                         {
                             // The format passed is the extension including its dot, for example
                             // ".png".
-                            newImage.WriteToStream(sw, DetectFormat(outputPath));
+                            newImage.WriteToStream(outputStream, DetectFormat(outputPath));
                         }
                         catch (VipsException)
                         {
@@ -144,8 +144,7 @@ namespace CoverArt.NetVips
                         MediaStream videoStream = new MediaStream { Type = MediaStreamType.Video, Codec = "VC-1", AspectRatio = "2.35:1", Width = 1920 };
                         // This DummyMovie carries its own streams, so the badges read them instead
                         // of library data.
-                        DummyMovie m = new DummyMovie { Name = "Preview Movie with Overlays", Video3DFormat = Video3DFormat.FullSideBySide, CAMediaStreams = new List<MediaStream> { videoStream, audioStream, subStream } };
-                        item = m;
+                        item = new DummyMovie { Name = "Preview Movie with Overlays", Video3DFormat = Video3DFormat.FullSideBySide, CAMediaStreams = new List<MediaStream> { videoStream, audioStream, subStream } };
                     }
                     break;
                 case "Series":
@@ -302,10 +301,9 @@ namespace CoverArt.NetVips
                     isMultiImage = item is MediaBrowser.Controller.Entities.Folder && imageSet.IsMulti && frameType != "Banner";
 
                     // This requests at most seven children, which matches the seven collage slots.
-                    // It asks for items having a single image type, the enum's default value,
-                    // sorted by ProductionYear in the profile's direction. BoxSets are excluded
-                    // for every set except "Collage".
-                    items = isMultiImage ? ((MediaBrowser.Controller.Entities.Folder)item).GetItemList(new MediaBrowser.Controller.Entities.InternalItemsQuery { ImageTypes = new ImageType[1], OrderBy = new[] { ("ProductionYear", profile.OldestCoverFirst ? SortOrder.Ascending : SortOrder.Descending) }, Limit = 7, ExcludeItemTypes = imageSet.Name == "Collage" ? new string[0] : new[] { typeof(MediaBrowser.Controller.Entities.BoxSet).Name } }) : null;
+                    // It asks for items having a primary image, sorted by ProductionYear in the
+                    // profile's direction. BoxSets are excluded for every set except "Collage".
+                    items = isMultiImage ? ((MediaBrowser.Controller.Entities.Folder)item).GetItemList(new MediaBrowser.Controller.Entities.InternalItemsQuery { ImageTypes = new[] { ImageType.Primary }, OrderBy = new[] { ("ProductionYear", profile.OldestCoverFirst ? SortOrder.Ascending : SortOrder.Descending) }, Limit = 7, ExcludeItemTypes = imageSet.Name == "Collage" ? new string[0] : new[] { typeof(MediaBrowser.Controller.Entities.BoxSet).Name } }) : null;
 
                     // For a multi-image folder, a frame type the profile cannot translate is
                     // replaced by the frame type of the last queried child. With ascending year
@@ -499,12 +497,12 @@ namespace CoverArt.NetVips
             overlaySortOrder.Add("Resolution");
             overlaySortOrder.Add("Subtitles");
             overlaySortOrder.Add("Specials");
-            var work = item as MediaBrowser.Controller.Entities.Video;
+            var video = item as MediaBrowser.Controller.Entities.Video;
             // These are filled lazily by the first overlay that needs them and then shared by the
             // overlays after it.
             MediaSourceInfo bestMediaSource = null;
             MediaStream defaultVideoStream = null;
-            List<MediaStream> defaultAudioStreams = null;
+            List<MediaStream> mediaStreams = null;
 
             int origXResolution = item == null ? 0 : item.Width;
             int origYResolution = item == null ? 0 : item.Height;
@@ -527,7 +525,7 @@ namespace CoverArt.NetVips
                     {
                         case "3d":
                             {
-                                if (work == null || !work.Is3D)
+                                if (video == null || !video.Is3D)
                                 {
                                     continue;
                                 }
@@ -567,21 +565,21 @@ namespace CoverArt.NetVips
                             break;
                         case "Mediainfo":
                             {
-                                if (work == null)
+                                if (video == null)
                                 {
                                     continue;
                                 }
                                 var overlays = new List<string>();
                                 if (bestMediaSource == null)
                                 {
-                                    bestMediaSource = GetBestMediaSource(work);
+                                    bestMediaSource = GetBestMediaSource(video);
                                 }
                                 
                                 if (o.IncludeTypes.Contains("Video"))
                                 {
                                     if (defaultVideoStream == null)
                                     {
-                                        defaultVideoStream = bestMediaSource != null ? bestMediaSource.VideoStream : GetDefaultVideoStream(work);
+                                        defaultVideoStream = bestMediaSource != null ? bestMediaSource.VideoStream : GetDefaultVideoStream(video);
                                     }
                                     // Example: codec "VC-1" is lowercased, its dashes are removed
                                     // and spaces become underscores, giving "codec_vc1". A null
@@ -595,7 +593,7 @@ namespace CoverArt.NetVips
                                 {
                                     if (defaultVideoStream == null)
                                     {
-                                        defaultVideoStream = GetDefaultVideoStream(work);
+                                        defaultVideoStream = GetDefaultVideoStream(video);
                                     }
 
                                     if (defaultVideoStream != null && defaultVideoStream.AsVideoStream().ExtendedVideoType != ExtendedVideoTypes.None)
@@ -635,11 +633,11 @@ namespace CoverArt.NetVips
                                 }
                                 if (o.IncludeTypes.Contains("Audio"))
                                 {
-                                    if (defaultAudioStreams == null)
+                                    if (mediaStreams == null)
                                     {
-                                        defaultAudioStreams = bestMediaSource != null ? bestMediaSource.MediaStreams : work?.GetMediaStreams();
+                                        mediaStreams = bestMediaSource != null ? bestMediaSource.MediaStreams : video?.GetMediaStreams();
                                     }
-                                    var defaultAudioStream = defaultAudioStreams != null ? defaultAudioStreams.FirstOrDefault(s => s.Type == MediaStreamType.Audio) : null;
+                                    var defaultAudioStream = mediaStreams != null ? mediaStreams.FirstOrDefault(s => s.Type == MediaStreamType.Audio) : null;
                                     // Audio keeps its dashes as underscores, unlike video.
                                     // Example: "DTS-HD MA" gives "codec_dts_hd_ma".
                                     var singleMediaInfoOverlay = defaultAudioStream != null ? System.IO.Path.Combine(customOverlayPath, "codec_" + (defaultAudioStream.Codec ?? "Unknown").ToLower().Replace('-', '_').Replace(' ', '_')) : null;
@@ -654,7 +652,7 @@ namespace CoverArt.NetVips
                                 {
                                     if (defaultVideoStream == null)
                                     {
-                                        defaultVideoStream = bestMediaSource != null ? bestMediaSource.VideoStream : GetDefaultVideoStream(work);
+                                        defaultVideoStream = bestMediaSource != null ? bestMediaSource.VideoStream : GetDefaultVideoStream(video);
                                     }
                                     var singleMediaInfoOverlay = defaultVideoStream != null && !string.IsNullOrWhiteSpace(defaultVideoStream.AspectRatio) ? System.IO.Path.Combine(customOverlayPath, "aspect_") : null;
 
@@ -693,28 +691,28 @@ namespace CoverArt.NetVips
                             break;
                         case "Subtitles":
                             {
-                                if (work == null)
+                                if (video == null)
                                 {
                                     continue;
                                 }
 
-                                if (defaultAudioStreams == null)
+                                if (mediaStreams == null)
                                 {
-                                    defaultAudioStreams = bestMediaSource != null ? bestMediaSource.MediaStreams : work.GetMediaStreams();
+                                    mediaStreams = bestMediaSource != null ? bestMediaSource.MediaStreams : video.GetMediaStreams();
                                 }
 
                                 // External subtitle streams that have a language are preferred.
                                 // Failing that, the first subtitle stream with any language is
                                 // used.
-                                var defaultAudioStream = (defaultAudioStreams != null ? (defaultAudioStreams.FirstOrDefault(s => s.Type == MediaStreamType.Subtitle && !string.IsNullOrWhiteSpace(s.Language) && s.IsExternal) ?? defaultAudioStreams.FirstOrDefault(s => s.Type == MediaStreamType.Subtitle && !string.IsNullOrWhiteSpace(s.Language))) : null);
+                                var subtitleStream = (mediaStreams != null ? (mediaStreams.FirstOrDefault(s => s.Type == MediaStreamType.Subtitle && !string.IsNullOrWhiteSpace(s.Language) && s.IsExternal) ?? mediaStreams.FirstOrDefault(s => s.Type == MediaStreamType.Subtitle && !string.IsNullOrWhiteSpace(s.Language))) : null);
 
-                                if (defaultAudioStream != null)
+                                if (subtitleStream != null)
                                 {
                                     // The "Internal" option renders the language onto a built-in
                                     // badge instead of loading a subt_ file.
                                     if (o.Path == "Internal")
                                     {
-                                        using (var image = CreateSubtitle(defaultAudioStream.Language))
+                                        using (var image = CreateSubtitle(subtitleStream.Language))
                                         {
                                             DrawOverlay(ref newImage,
                                                 o,
@@ -728,7 +726,7 @@ namespace CoverArt.NetVips
                                             o,
                                             new[]
                                             {
-                                                System.IO.Path.Combine(customOverlayPath, "subt_" + defaultAudioStream.Language)
+                                                System.IO.Path.Combine(customOverlayPath, "subt_" + subtitleStream.Language)
                                             },
                                             imgSize);
                                     }
@@ -914,13 +912,13 @@ namespace CoverArt.NetVips
                         // past the edges are clipped.
                         Point[] locations = { new Point(-70, -75), new Point(443, -60), new Point(208, -40), new Point(-10, 131), new Point(293, 96), new Point(479, 115), new Point(119, 170) };
                         //randomize order of images
-                        rootImages = CoverArt.Entities.CommonHelper.RandomPermutation<Image>(rootImages);
+                        rootImages = CoverArt.Entities.CommonHelper.RandomPermutation(rootImages);
 
                         int collageQty = Math.Min(rootImages.Count, 7);
                         returnImage = CAHelper.GetNewTransparentImage(640, 360);
 
                         int next = 0;
-                        foreach (var ri in rootImages.Take<Image>(collageQty))
+                        foreach (var ri in rootImages.Take(collageQty))
                         {
                             try
                             {
@@ -993,7 +991,7 @@ namespace CoverArt.NetVips
                 case "ClearCaseDiscs":
                 case "DiamondDiscs":
                     //calc vert offset
-                    int ysize = (style == "OpenCaseDiscs") ? 55 : style == "SapphireDiscs" ? 25 : 35;
+                    int yOffset = (style == "OpenCaseDiscs") ? 55 : style == "SapphireDiscs" ? 25 : 35;
 
                     //calc image part
                     int xAdjust = (style == "OpenCaseDiscs") ? 50 : 140;
@@ -1016,16 +1014,16 @@ namespace CoverArt.NetVips
                     int yIncrement = style == "DiamondDiscs" || style == "SapphireDiscs" ? 145 : 160;
                     // With one or two children the stack starts half a step lower. Example: 35 +
                     // 160/2 = 115.
-                    int nextY = (childImageCount > 2) ? ysize : ysize + yIncrement / 2;
+                    int nextY = (childImageCount > 2) ? yOffset : yOffset + yIncrement / 2;
 
                     //resize and add to image
                     foreach (var ri in rootImages.Reverse<Image>().Take(3))
                     {
                         try
                         {
-                            using (Image shrinked = ri.ThumbnailImage(350, 350))
+                            using (Image shrunk = ri.ThumbnailImage(350, 350))
                             {
-                                CAHelper.DrawImage(ref returnImage, shrinked, cdImgWidth - shrinked.Width, nextY, Logger);
+                                CAHelper.DrawImage(ref returnImage, shrunk, cdImgWidth - shrunk.Width, nextY, Logger);
                             }
                             nextY += yIncrement;
                         }
@@ -1058,7 +1056,7 @@ namespace CoverArt.NetVips
                     int cnt = 0;
 
                     // At most six discs are drawn.
-                    foreach (var ri in rootImages.Take<Image>(6))
+                    foreach (var ri in rootImages.Take(6))
                     {
                         try
                         {
@@ -1066,9 +1064,9 @@ namespace CoverArt.NetVips
                             // faded one.
                             using (Image cd = cnt == 0 && rootImages.Count > 6 ? Decode(Plugin.Instance.GetExtractedResourceFilePath("fadedcd")) : Decode(Plugin.Instance.GetExtractedResourceFilePath("blankcd")))
                             {
-                                using (Image shrinked = cd.ThumbnailImage(cdHeight, cdHeight))
+                                using (Image shrunk = cd.ThumbnailImage(cdHeight, cdHeight))
                                 {
-                                    CAHelper.DrawImage(ref realImage, shrinked, cdFromRight, cdFromTop, Logger);
+                                    CAHelper.DrawImage(ref realImage, shrunk, cdFromRight, cdFromTop, Logger);
                                 }
                                 cnt++;
                                 cdFromRight += vSpacing;
@@ -1114,17 +1112,16 @@ namespace CoverArt.NetVips
                             break;
                         case ChildImageType.Disc:
                             
-                            ItemImageInfo item = i.GetImageInfo(MediaBrowser.Model.Entities.ImageType.Disc, 0);
-                            if (item != null && item.IsLocalFile)
+                            ItemImageInfo discImage = i.GetImageInfo(MediaBrowser.Model.Entities.ImageType.Disc, 0);
+                            if (discImage != null && discImage.IsLocalFile)
                             {
                                 try
                                 {
-                                    using (Image initialFC = Decode(item.Path))
+                                    using (Image originalDiscImage = Decode(discImage.Path))
                                     {
                                         // Local disc art is shrunk to fit within 320x320. Children
                                         // without local disc art get the faded placeholder.
-                                        var tFC = initialFC.ThumbnailImage(320, 320);
-                                        images.Add(tFC);
+                                        images.Add(originalDiscImage.ThumbnailImage(320, 320));
                                     }
                                 }
                                 catch (Exception e) { Logger.ErrorException("Error getting fadedcd", e); }
@@ -1160,8 +1157,8 @@ namespace CoverArt.NetVips
         protected string GetFrameType(BaseItem item, CoverArt.Entities.ProfileDefinition profile)
         {
             // A null profile means neither definition-based nor container-based frames are used.
-            bool coverByDefinition = profile == null ? false : profile.CoverByDefinition;
-            bool useContainer = profile == null ? false : profile.UseContainerType;
+            bool coverByDefinition = profile != null && profile.CoverByDefinition;
+            bool useContainer = profile != null && profile.UseContainerType;
 
             var mediaTypeDisplay = Plugin.GetDisplayMediaType(item);
 
@@ -1188,7 +1185,7 @@ namespace CoverArt.NetVips
                 return "default";
             }
 
-            var work = item as MediaBrowser.Controller.Entities.Video;
+            var video = item as MediaBrowser.Controller.Entities.Video;
 
             // The display media type wins over container and codec. Any value other than "video"
             // or "movie" is returned as the frame name unchanged.
@@ -1207,30 +1204,30 @@ namespace CoverArt.NetVips
 
             //check container
 
-            if (string.Equals(work.Container, MediaContainer.Bluray.ToString(), StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(video.Container, MediaContainer.Bluray.ToString(), StringComparison.OrdinalIgnoreCase))
             {
                 return coverByDefinition ? "HD" : "BD";
             }
 
-            if (string.Equals(work.Container, MediaContainer.Dvd.ToString(), StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(video.Container, MediaContainer.Dvd.ToString(), StringComparison.OrdinalIgnoreCase))
             {
                 return coverByDefinition ? "SD" : "DVD";
             }
 
             // Files that are not ISO containers, with useContainer off, go by resolution or codec.
             // ISO containers and useContainer skip straight to the container and extension checks.
-            if (!string.Equals(work.Container, MediaContainer.DvdIso.ToString(), StringComparison.OrdinalIgnoreCase) && 
-                !string.Equals(work.Container, MediaContainer.BlurayIso.ToString(), StringComparison.OrdinalIgnoreCase) &&
+            if (!string.Equals(video.Container, MediaContainer.DvdIso.ToString(), StringComparison.OrdinalIgnoreCase) && 
+                !string.Equals(video.Container, MediaContainer.BlurayIso.ToString(), StringComparison.OrdinalIgnoreCase) &&
                 !useContainer)
             {
                 //for files go by resolution and codec
-                var defaultMediaSource = GetBestMediaSource(work);
-                var defaultVideoStream = defaultMediaSource != null ? defaultMediaSource.VideoStream : GetDefaultVideoStream(work);
+                var defaultMediaSource = GetBestMediaSource(video);
+                var defaultVideoStream = defaultMediaSource != null ? defaultMediaSource.VideoStream : GetDefaultVideoStream(video);
 
                 if (coverByDefinition)
                 {
-                    var width = defaultVideoStream != null ? defaultVideoStream.Width : work.Width;
-                    var height = defaultVideoStream != null ? defaultVideoStream.Height : work.Height;
+                    var width = defaultVideoStream != null ? defaultVideoStream.Width : video.Width;
+                    var height = defaultVideoStream != null ? defaultVideoStream.Height : video.Height;
 
                     if (width > 0)
                     {
@@ -1251,7 +1248,7 @@ namespace CoverArt.NetVips
 
                 var codec = defaultVideoStream.CodecTag ?? defaultVideoStream.Codec ?? "Unknown";
 
-                Logger.Debug("Codec for {0} is {1}", work.Name, codec);
+                Logger.Debug("Codec for {0} is {1}", video.Name, codec);
 
                 // Only the first four characters, lowercased, are compared. So "vc-1" fits whole,
                 // and "mpeg2video" matches as "mpeg".
@@ -1272,19 +1269,19 @@ namespace CoverArt.NetVips
                 Logger.Info("CoverArt could not determine codec - " + codec);
             }
 
-            if (string.Equals(work.Container, MediaContainer.BlurayIso.ToString(), StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(video.Container, MediaContainer.BlurayIso.ToString(), StringComparison.OrdinalIgnoreCase))
             {
                 return "BD";
             }
 
-            if (string.Equals(work.Container, MediaContainer.DvdIso.ToString(), StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(video.Container, MediaContainer.DvdIso.ToString(), StringComparison.OrdinalIgnoreCase))
             {
                 return "DVD";
             }
 
             // With no path, or a path without an extension, the result is "default", which is
             // returned lowercase. Any other extension is uppercased, so "film.mkv" gives "MKV".
-            var ext = Path.GetExtension(work.Path ?? "dummy.default");
+            var ext = Path.GetExtension(video.Path ?? "dummy.default");
 
             var containerType = string.IsNullOrEmpty(ext) ? "default" : ext.Substring(1);
 
