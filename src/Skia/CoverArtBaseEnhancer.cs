@@ -147,9 +147,9 @@ namespace CoverArt.Skia
                                         if (!bitmapInfo.IsEmpty)
                                         {
                                             // decode
-                                            var gch = bitmap.GetPixels();
+                                            var pixels = bitmap.GetPixels();
 
-                                            if (!gch.Equals(IntPtr.Zero) && codec.GetPixels(bitmapInfo, gch) == SKCodecResult.Success)
+                                            if (!pixels.Equals(IntPtr.Zero) && codec.GetPixels(bitmapInfo, pixels) == SKCodecResult.Success)
                                             {
                                                 origin = codec.EncodedOrigin;
                                                 return bitmap;
@@ -172,27 +172,27 @@ namespace CoverArt.Skia
             }
 
 			ServerEntryPoint.Instance.Logger.Debug("Opening {0} for decoding without forceCleanBitmap", path);
-            var bitmap2 = SKBitmap.Decode(path);
+            var decodedBitmap = SKBitmap.Decode(path);
 
             // A null or empty plain decode is retried through the codec path.
-            if (bitmap2 == null || bitmap2.IsNull || bitmap2.IsEmpty)
+            if (decodedBitmap == null || decodedBitmap.IsNull || decodedBitmap.IsEmpty)
             {
                 return Decode(path, true, orientation, out origin);
             }
 
             // If we have to resize these they often end up distorted
-            if (bitmap2.ColorType == SKColorType.Gray8)
+            if (decodedBitmap.ColorType == SKColorType.Gray8)
             {
                 // The gray bitmap is disposed once the forced decode returns.
-                using (bitmap2)
+                using (decodedBitmap)
                 {
                     return Decode(path, true, orientation, out origin);
                 }
             }
-            bitmap2.SetImmutable();
+            decodedBitmap.SetImmutable();
             // The plain path does not read the encoded orientation, so TopLeft is reported.
             origin = SKEncodedOrigin.TopLeft;
-            return bitmap2;
+            return decodedBitmap;
         }
 
         internal static SKBitmap Decode(string path, bool forceCleanBitmap = false)
@@ -214,8 +214,8 @@ namespace CoverArt.Skia
             {
                 using (var enhancedImage = EnhanceImageAsyncInternal(item, originalImage, imageType, imageIndex))
                 {
-                    var gch = enhancedImage.GetPixels();
-                    if (gch.Equals(IntPtr.Zero))
+                    var pixels = enhancedImage.GetPixels();
+                    if (pixels.Equals(IntPtr.Zero))
                     {
                         throw new Exception("Image pixels are zero");
                     }
@@ -227,7 +227,7 @@ namespace CoverArt.Skia
                             throw new Exception($"Output stream is not valid for {outputPath}");
                         }
 
-                        using (var pixmap = new SKPixmap(enhancedImage.Info, gch))
+                        using (var pixmap = new SKPixmap(enhancedImage.Info, pixels))
                         {
                             if (!pixmap.Encode(outputStream, DetectFormat(outputPath), 100))
                             {
@@ -248,11 +248,11 @@ namespace CoverArt.Skia
         /// </summary>
         private MediaStream GetDefaultVideoStream(Video item)
         {
-            var xserie = item as DummyMovie;
+            var dummyMovie = item as DummyMovie;
 
-            if (xserie != null)
+            if (dummyMovie != null)
             {
-                return xserie.CAMediaStreams?.FirstOrDefault(i => i.Type == MediaStreamType.Video);
+                return dummyMovie.CAMediaStreams?.FirstOrDefault(i => i.Type == MediaStreamType.Video);
             }
 
             return item.GetDefaultVideoStream();
@@ -314,16 +314,16 @@ namespace CoverArt.Skia
                     frameType = "UHD";
                     if (overlays)
                     {
-                        var stream2 = new MediaStream() { Type = MediaStreamType.Audio, Codec = "DTS-HD MA" };
-                        var stream3 = new MediaStream() { Type = MediaStreamType.Subtitle, Language = "eng" };
+                        var audioStream = new MediaStream() { Type = MediaStreamType.Audio, Codec = "DTS-HD MA" };
+                        var subStream = new MediaStream() { Type = MediaStreamType.Subtitle, Language = "eng" };
 
-                        var stream1 = new MediaStream() { Type = MediaStreamType.Video, Codec = "VC-1", AspectRatio = "2.35:1", Width = 1920 };
+                        var videoStream = new MediaStream() { Type = MediaStreamType.Video, Codec = "VC-1", AspectRatio = "2.35:1", Width = 1920 };
 
                         item = new DummyMovie()
                         {
                             Name = "Preview Movie with Overlays",
                             Video3DFormat = Video3DFormat.FullTopAndBottom,
-                            CAMediaStreams = new List<MediaStream> { stream1, stream2, stream3 }
+                            CAMediaStreams = new List<MediaStream> { videoStream, audioStream, subStream }
                         };
                     }
                     break;
@@ -550,7 +550,7 @@ namespace CoverArt.Skia
                     items = !isMulti ? null : itemFolder.GetItemList(new InternalItemsQuery
                     {
                         ImageTypes = new ImageType[] { ImageType.Primary },
-                        OrderBy = new[] { new ValueTuple<string, SortOrder>(ItemSortBy.ProductionYear, profile.OldestCoverFirst ? SortOrder.Ascending : SortOrder.Descending) },
+                        OrderBy = new[] { (ItemSortBy.ProductionYear, profile.OldestCoverFirst ? SortOrder.Ascending : SortOrder.Descending) },
                         Limit = 7,
                         ExcludeItemTypes = set.Name == "Collage" ? new string[] { } : new[] { typeof(BoxSet).Name }
                     });
@@ -574,7 +574,7 @@ namespace CoverArt.Skia
                         // This widens the frame to fit landscape art, or any art when UseArtAspect
                         // is set; the height stays fixed. For example, take art 1920x1080 (aspect
                         // 1.778) and a slot 800x1200 in a 1000x1500 frame. The slot becomes 2133
-                        // wide, multiply2 is 2.667, the frame becomes 2666 wide, and the slot X is
+                        // wide, sizeRatio is 2.667, the frame becomes 2666 wide, and the slot X is
                         // scaled by the same factor.
                         if (profile.UseArtAspect || imgW > imgH)
                         {
@@ -586,10 +586,10 @@ namespace CoverArt.Skia
                             newSize.Width = (int)(newSize.Height * artAspect * factor);
                             var newRectangle = workingFramePosition;
                             newRectangle.Width = (int)(workingFramePosition.Height * artAspect * factor);
-                            var multiply2 = (float)newRectangle.Width / workingFramePosition.Width;
-                            newSize.Width = (int)(newImage.Width * multiply2);
+                            var sizeRatio = (float)newRectangle.Width / workingFramePosition.Width;
+                            newSize.Width = (int)(newImage.Width * sizeRatio);
 
-                            newRectangle.X = (int)(newRectangle.X * multiply2);
+                            newRectangle.X = (int)(newRectangle.X * sizeRatio);
                             workingFramePosition = newRectangle;
                         }
 
@@ -601,9 +601,9 @@ namespace CoverArt.Skia
                         }
                         if (set.Is3D)
                         {
-                            var roundedImage = originalImage.Skew3D(set.Skew);
-                            disposable.Add(roundedImage);
-                            originalImage = roundedImage;
+                            var skewedImage = originalImage.Skew3D(set.Skew);
+                            disposable.Add(skewedImage);
+                            originalImage = skewedImage;
                         }
                         using (var oldImage = newImage)
                         {
@@ -634,13 +634,13 @@ namespace CoverArt.Skia
                             var artAspect = (float)imgW / imgH;
                             var newRectangle = workingFramePosition;
                             newRectangle.Width = (int)(workingFramePosition.Height * artAspect * factor);
-                            var multiply2 = (float)newRectangle.Width / workingFramePosition.Width;
+                            var sizeRatio = (float)newRectangle.Width / workingFramePosition.Width;
                             // Here the 3D factor scales the frame as well as the slot. For
                             // example, with aspect 1.778, a slot 800x1200 and a frame 1000 wide,
-                            // 3D gives a slot of 1600, multiply2 of 2.0 and a frame of 1500.
-                            newSize.Width = (int)(newImage.Width * multiply2 * factor);
+                            // 3D gives a slot of 1600, sizeRatio of 2.0 and a frame of 1500.
+                            newSize.Width = (int)(newImage.Width * sizeRatio * factor);
 
-                            newRectangle.X = (int)(newRectangle.X * multiply2);
+                            newRectangle.X = (int)(newRectangle.X * sizeRatio);
                             workingFramePosition = newRectangle;
 
                             var resized = new SKBitmap(newSize.Width, newSize.Height);
@@ -662,9 +662,9 @@ namespace CoverArt.Skia
                         }
                         if (set.Is3D)
                         {
-                            var roundedImage = originalImage.Skew3D(set.Skew);
-                            disposable.Add(roundedImage);
-                            originalImage = roundedImage;
+                            var skewedImage = originalImage.Skew3D(set.Skew);
+                            disposable.Add(skewedImage);
+                            originalImage = skewedImage;
                         }
                         newImage.DrawImage(originalImage, workingFramePosition);
                     }
@@ -702,10 +702,10 @@ namespace CoverArt.Skia
                     {
                         // A missing season number, or an item that is not a Season, still prints
                         // "Season " with no number.
-                        using (var num = ImageSet.DrawText(BaseImageSet.MetroTextRectangle, $"Season {(item as Season)?.IndexNumber}", BaseImageSet.MetroFont))
+                        using (var seasonImage = ImageSet.DrawText(BaseImageSet.MetroTextRectangle, $"Season {(item as Season)?.IndexNumber}", BaseImageSet.MetroFont))
                         {
                             var r = new Rectangle(0, 0, newImage.Width, newImage.Height);
-                            newImage.DrawImage(num, r, r);
+                            newImage.DrawImage(seasonImage, r, r);
                         }
                     }
                 }
@@ -785,8 +785,8 @@ namespace CoverArt.Skia
                         DrawOverlay(newImage, curr, new[] { toDraw }, imgSize);
                         break;
                     case "Specials":
-                        var season1 = item as Season;
-                        if (season1 == null || season1.IndexNumber != 0)
+                        var season = item as Season;
+                        if (season == null || season.IndexNumber != 0)
                         {
                             continue;
                         }
@@ -802,7 +802,6 @@ namespace CoverArt.Skia
                         string file = null;
                         var streams = new List<string>();
 
-                        var dir1 = curr.Path == "Custom" ? profile.CustomOverlayPath : "";
                         if (source == null)
                         {
                             source = GetBestMediaSource(video);
@@ -816,7 +815,7 @@ namespace CoverArt.Skia
                             }
                             // Video codec names are lowercased, with hyphens removed and spaces
                             // turned into underscores. For example, "VC-1" becomes "codec_vc1".
-                            file = vStream != null ? Path.Combine(dir1, "codec_" + (vStream.Codec ?? "Unknown").ToLower().Replace("-", "").Replace(' ', '_')) : null;
+                            file = vStream != null ? Path.Combine(dir, "codec_" + (vStream.Codec ?? "Unknown").ToLower().Replace("-", "").Replace(' ', '_')) : null;
                             if (file != null)
                             {
                                 streams.Add(file);
@@ -833,11 +832,11 @@ namespace CoverArt.Skia
                             if (vStream != null && vStream.AsVideoStream().ExtendedVideoType != ExtendedVideoTypes.None)
                             {
                                 // The first match wins: Dolby Vision, then HDR10+, then HDR.
-                                file = MediaInfoTester.TestDolbyVision(vStream, dir1);
+                                file = MediaInfoTester.TestDolbyVision(vStream, dir);
                                 if (file == null)
-                                    file = MediaInfoTester.TestHdr10Plus(vStream, dir1);
+                                    file = MediaInfoTester.TestHdr10Plus(vStream, dir);
                                 if (file == null)
-                                    file = MediaInfoTester.TestHdr(vStream, dir1);
+                                    file = MediaInfoTester.TestHdr(vStream, dir);
                                 if (file != null)
                                 {
                                     streams.Add(file);
@@ -851,9 +850,9 @@ namespace CoverArt.Skia
                             // more is UHD; 1900+ or height 1000+ is 1080; 1200+ or height 700+ is
                             // 720. Anything smaller gets no badge. For example, 1920x800 is 1080
                             // and 1280x536 is 720.
-                            file = width >= 2000 ? Path.Combine(dir1, "hdtype_UHD") :
-                                   width >= 1900 || height >= 1000 ? Path.Combine(dir1, "hdtype_1080") :
-                                   width >= 1200 || height >= 700 ? Path.Combine(dir1, "hdtype_720") :
+                            file = width >= 2000 ? Path.Combine(dir, "hdtype_UHD") :
+                                   width >= 1900 || height >= 1000 ? Path.Combine(dir, "hdtype_1080") :
+                                   width >= 1200 || height >= 700 ? Path.Combine(dir, "hdtype_720") :
                                     // For 576 & 480, just go with SD. No more distinctions are needed.
                                     null;
                             if (file != null)
@@ -871,7 +870,7 @@ namespace CoverArt.Skia
                             var aStream = fullStreams?.FirstOrDefault(s => s.Type == MediaStreamType.Audio);
                             // Audio codec hyphens become underscores instead. For example, "DTS-HD
                             // MA" becomes "codec_dts_hd_ma".
-                            file = aStream != null ? Path.Combine(dir1, "codec_" + (aStream.Codec ?? "Unknown").ToLower().Replace('-', '_').Replace(' ', '_')) : null;
+                            file = aStream != null ? Path.Combine(dir, "codec_" + (aStream.Codec ?? "Unknown").ToLower().Replace('-', '_').Replace(' ', '_')) : null;
                             if (file != null)
                             {
                                 streams.Add(file);
@@ -880,7 +879,7 @@ namespace CoverArt.Skia
                             {
                                 // A language badge is always requested. If no file exists for it,
                                 // DrawOverlay logs a warning and skips it.
-                                streams.Add(Path.Combine(dir1, "audio_lang_" + aStream.Language));
+                                streams.Add(Path.Combine(dir, "audio_lang_" + aStream.Language));
                             }
                         }
                         if (curr.IncludeTypes.Contains("Aspect"))
@@ -892,7 +891,7 @@ namespace CoverArt.Skia
                             }
                             if (vStream != null && !string.IsNullOrWhiteSpace(vStream.AspectRatio))
                             {
-                                file = Path.Combine(dir1, "aspect_");
+                                file = Path.Combine(dir, "aspect_");
                                 // 16:9 maps to 185 and 4:3 to 133. Other ratios keep their first
                                 // four characters without dots or colons, so "2.35:1" becomes
                                 // "235".
@@ -1061,11 +1060,11 @@ namespace CoverArt.Skia
                     }
                 }
 
-                if (height > 0 & drawn)
+                if (height > 0 && drawn)
                 {
                     // Determine location
-                    var multiplyer = imgSize.Height > imgSize.Width ? imgSize.Height / (float)800 : imgSize.Width / (float)634;
-                    var destSize = new Size { Width = (int)(pos.X * multiplyer), Height = (int)(height * multiplyer) };
+                    var multiplier = imgSize.Height > imgSize.Width ? imgSize.Height / 800f : imgSize.Width / 634f;
+                    var destSize = new Size { Width = (int)(pos.X * multiplier), Height = (int)(height * multiplier) };
                     // Upper left with a 5% margin is the default and also applies to any
                     // unrecognised position.
                     var destPoint = new Point((int)(imgSize.Width * 0.05), (int)(imgSize.Height * 0.05));
@@ -1103,8 +1102,8 @@ namespace CoverArt.Skia
         /// </summary>
         private SKBitmap CreateMultiImage(string style, SKBitmap realImage, List<SKBitmap> rootImages)
         {
-            var processed = rootImages.Count;
-            if (processed < 1)
+            var childImageCount = rootImages.Count;
+            if (childImageCount < 1)
             {
                 return realImage;
             }
@@ -1160,13 +1159,13 @@ namespace CoverArt.Skia
                     rootImages = CommonHelper.RandomPermutation(rootImages);
                     var collageCount = Math.Min(rootImages.Count, 7);
                     reworkImage = CAHelper.GetNewTransparentImage(640, 360);
-                    int multiAdd2 = 0;
+                    int next = 0;
                     foreach (var decodeImage in rootImages.Take(collageCount))
                     {
                         try
                         {
-                            reworkImage.DrawImage(decodeImage, new Rectangle(points[multiAdd2], new Size(300, 450)));
-                            multiAdd2++;
+                            reworkImage.DrawImage(decodeImage, new Rectangle(points[next], new Size(300, 450)));
+                            next++;
                         }
                         catch (Exception ex)
                         {
@@ -1180,25 +1179,25 @@ namespace CoverArt.Skia
                     // Fan canvases are 1.9 child widths wide. Height is 1.2 times the aspect for
                     // landscape children, or 1.35 times for portrait. For example, 300x450
                     // children give 570x607.
-                    float xymult = width / (float)height;
-                    float magicmult = xymult > 1 ? xymult * 1.2f : 1.35f;
-                    reworkImage = CAHelper.GetNewTransparentImage((int)(width * 1.9), (int)(height * magicmult));
-                    var r = new[] { -20, 0, 20 };
-                    var tar = new int[] { (int)(height * 0.1), (int)(height * 0.2), (int)(height * 0.1) };
+                    float imgRatio = width / (float)height;
+                    float vSpace = imgRatio > 1 ? imgRatio * 1.2f : 1.35f;
+                    reworkImage = CAHelper.GetNewTransparentImage((int)(width * 1.9), (int)(height * vSpace));
+                    var angles = new[] { -20, 0, 20 };
+                    var vTranslations = new int[] { (int)(height * 0.1), (int)(height * 0.2), (int)(height * 0.1) };
                     // With two or fewer children only two x positions exist, which is enough
                     // because Take(3) yields at most two.
-                    var sar = processed > 2 ? new[] { 0, (int)(width * 0.4), (int)(width * 0.42) } : new[] { (int)(width * 0.3), (int)(width * 0.6) };
-                    int outer2 = 0;
+                    var hTranslations = childImageCount > 2 ? new[] { 0, (int)(width * 0.4), (int)(width * 0.42) } : new[] { (int)(width * 0.3), (int)(width * 0.6) };
+                    int currPosition = 0;
                     foreach (var decodeImage in rootImages.Reverse<SKBitmap>().Take(3))
                     {
                         try
                         {
-                            using (var tempImage = decodeImage.RotateImage(r[outer2]))
+                            using (var tempImage = decodeImage.RotateImage(angles[currPosition]))
                             {
-                                reworkImage.DrawImage(tempImage, new Rectangle(sar[outer2], tar[outer2], (int)decodeImage.Width, (int)decodeImage.Height));
+                                reworkImage.DrawImage(tempImage, new Rectangle(hTranslations[currPosition], vTranslations[currPosition], decodeImage.Width, decodeImage.Height));
                             }
-                            outer2++;
-                            if (outer2 > 2)
+                            currPosition++;
+                            if (currPosition > 2)
                             {
                                 break;
                             }
@@ -1259,7 +1258,7 @@ namespace CoverArt.Skia
                     }
 
                     offset = style == "DiamondDiscs" || style == "SapphireDiscs" ? 145 : 160;
-                    int stepUp = processed > 2 ? yOffset : yOffset + offset / 2;
+                    int nextY = childImageCount > 2 ? yOffset : yOffset + offset / 2;
                     foreach (var decodeImage in rootImages.Reverse<SKBitmap>().Take(3))
                     {
                         try
@@ -1272,9 +1271,9 @@ namespace CoverArt.Skia
                                     throw new Exception("ScalePixels failed");
                                 }
 
-                                reworkImage.DrawImage(resizedImage, nWidth - resizedImage.Width, stepUp);
+                                reworkImage.DrawImage(resizedImage, nWidth - resizedImage.Width, nextY);
                             }
-                            stepUp = stepUp + offset;
+                            nextY = nextY + offset;
                         }
                         catch (Exception ex)
                         {
@@ -1582,8 +1581,8 @@ namespace CoverArt.Skia
         /// </summary>
         protected MediaSourceInfo GetBestMediaSource(Video video)
         {
-            var res = 0;
-            MediaSourceInfo resSource = null;
+            var maxWidth = 0;
+            MediaSourceInfo bestMediaSource = null;
 
             var sources = video.GetMediaSources(true, false);
             if (sources != null && sources.Count > 0)
@@ -1592,15 +1591,15 @@ namespace CoverArt.Skia
                 {
                     foreach (var stream in source.MediaStreams)
                     {
-                        if (stream.Type == MediaStreamType.Video && stream.Width != null && stream.Width > res)
+                        if (stream.Type == MediaStreamType.Video && stream.Width != null && stream.Width > maxWidth)
                         {
-                            res = stream.Width.Value;
-                            resSource = source;
+                            maxWidth = stream.Width.Value;
+                            bestMediaSource = source;
                         }
                     }
                 }
             }
-            return resSource;
+            return bestMediaSource;
         }
 
         protected string GetGameFrame(string displayMediaType)
