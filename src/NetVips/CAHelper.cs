@@ -133,9 +133,9 @@ namespace CoverArt.NetVips
 
         public static void DrawImage(ref Image destination, Image source, Rectangle destinationRect, Rectangle sourceRect, ILogger logger)
         {
-            Image Part = source.Crop(sourceRect.X, sourceRect.Y, sourceRect.Width, sourceRect.Height);
-            DrawImage(ref destination, Part, destinationRect, logger);
-            Part.Dispose();
+            Image part = source.Crop(sourceRect.X, sourceRect.Y, sourceRect.Width, sourceRect.Height);
+            DrawImage(ref destination, part, destinationRect, logger);
+            part.Dispose();
         }
 
         public static void DrawImage(ref Image destination, Image source, Rectangle rect, ILogger logger)
@@ -154,21 +154,21 @@ namespace CoverArt.NetVips
             double widthRatio = (double)source.Width / width;
             double heightRatio = (double)source.Height / height;
 
-            Image Part = source.Resize(1 / widthRatio, null, null, 1 / heightRatio);
+            Image part = source.Resize(1 / widthRatio, null, null, 1 / heightRatio);
             // An opaque alpha band is added so a three-band result can be inserted into a
             // four-band destination.
-            if (Part.Bands == 3)
+            if (part.Bands == 3)
             {
-                Part = Part.Bandjoin(new[] { 255 });
+                part = part.Bandjoin(new[] { 255 });
             }
-            destination = destination.Composite(Part, BlendMode.Over, x, y);
-            Part.Dispose();
+            destination = destination.Composite(part, BlendMode.Over, x, y);
+            part.Dispose();
         }
 
         public static Image GetNewTransparentImage(int width, int height)
         {
             byte[] pixel = { 0, 0, 0, 0 };
-            byte[] data = Enumerable.Repeat(pixel, width * height).SelectMany(col => col).ToArray();
+            byte[] data = Enumerable.Repeat(pixel, width * height).SelectMany(bytes => bytes).ToArray();
             Image image = Image.NewFromMemory(data, width, height, 4, BandFormat.Uchar);
             return image.Copy(interpretation: Interpretation.Srgb);
         }
@@ -183,13 +183,13 @@ namespace CoverArt.NetVips
         }
 
         /// <summary>
-        /// Pixels outside the rounded rectangle become transparent; cofactor is the corner radius
-        /// in pixels.
+        /// Pixels outside the rounded rectangle become transparent; the corner radius is in
+        /// pixels.
         /// </summary>
-        public static Image RoundCorners(Image wand, int cofactor)
+        public static Image RoundCorners(Image wand, int radius)
         {
             // the mask base on the user source image
-            string overlay = GetSvgRectangle(wand.Width, wand.Height, cofactor);
+            string overlay = GetSvgRectangle(wand.Width, wand.Height, radius);
             
             Image source = wand.Copy(wand.Width, wand.Height);
             using (Image border = Image.NewFromBuffer(overlay, "", Access.Sequential))
@@ -198,13 +198,13 @@ namespace CoverArt.NetVips
             }
         }
 
-        public static string GetSvgRectangle(int width, int height, int cofactor = 10)
+        public static string GetSvgRectangle(int width, int height, int radius = 10)
         {
             StringBuilder sb = new StringBuilder("<?xml version='1.0' encoding='UTF-8' standalone='no'?>");
             sb.Append($"<svg xmlns='http://www.w3.org/2000/svg' version='1.1' width='{width}' height='{height}'");
             sb.Append(" shape-rendering='geometricPrecision' preserveAspectRatio='xMidYMid meet'>");
             // Only rx is set, so SVG uses the same value for ry.
-            sb.Append($" <rect width='{width}' height='{height}' rx='{cofactor}' />");
+            sb.Append($" <rect width='{width}' height='{height}' rx='{radius}' />");
             sb.Append("</svg>");
             return sb.ToString();
         }

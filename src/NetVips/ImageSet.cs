@@ -183,17 +183,17 @@ namespace CoverArt.NetVips
         {
             lock (cacheLock)
             {
-                if (Cache.TryGetValue(key, out var mw))
+                if (Cache.TryGetValue(key, out var wand))
                 {
                     // Callers get a Copy, never the stored instance, so the stored image stays in
                     // the dictionary for later calls.
-                    return mw.Copy();
+                    return wand.Copy();
                 }
 
-                mw = factory();
-                Cache.Add(key, mw);
+                wand = factory();
+                Cache.Add(key, wand);
 
-                return mw.Copy();
+                return wand.Copy();
             }
         }
 
@@ -821,13 +821,12 @@ namespace CoverArt.NetVips
             Drawing.Rectangle rect,
             string text, string font)
         {
-            var textToDraw = text;
-            var fontY = GetFontParam(font);
+            var fontPath = GetFontParam(font);
 
             // The label is rendered to rect's size and then centred by Gravity on a canvas 10
             // pixels narrower and shorter than the target. For example, on a 300x60 target the
             // label sits centred in 290x50.
-            var label = Image.Text(textToDraw, width: rect.Width, height: rect.Height, align: Align.Centre, dpi: 96, font: fontY)
+            var label = Image.Text(text, width: rect.Width, height: rect.Height, align: Align.Centre, dpi: 96, font: fontPath)
                 .Gravity(CompassDirection.Centre, wand.Width - 10, wand.Height - 10);
 
             // Pixels where the label is non-zero take the colour (240, 248, 255) and the rest take
@@ -851,7 +850,7 @@ namespace CoverArt.NetVips
         /// Draws a ready-made logo image across the full frame bounds, so the logo is expected to
         /// match the frame's size.
         /// </summary>
-        private static Image CreateCase(string root, ColorShift colorShift, Image logo, ILogger Logger)
+        private static Image CreateCase(string root, ColorShift colorShift, Image logo, ILogger logger)
         {
             var wand = GetFrame(root, colorShift);
 
@@ -860,7 +859,7 @@ namespace CoverArt.NetVips
                 // Source and target rectangle are both the whole frame, from (0, 0) at the frame's
                 // width and height.
                 var drawingRect = new Drawing.Rectangle(0, 0, wand.Width, wand.Height);
-                CAHelper.DrawImage(ref wand, logo, drawingRect, drawingRect, Logger);
+                CAHelper.DrawImage(ref wand, logo, drawingRect, drawingRect, logger);
             }
 
             return wand;

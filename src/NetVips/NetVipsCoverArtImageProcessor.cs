@@ -81,9 +81,8 @@ namespace CoverArt.NetVips
         /// </summary>
         public Task<object> GetImageResult(ImageRequest request, IRequest fullRequest, IHttpResultFactory resultFactory)
         {
-            string imageType = request.ImageType;
             Task<object> result;
-            switch (imageType)
+            switch (request.ImageType)
             {
                 case "resource":
                     // The image can be disposed when the using block ends because GetFileResult
@@ -117,9 +116,9 @@ namespace CoverArt.NetVips
         /// Writes the image to a temporary PNG and returns a static file result for that file. A
         /// null image or request throws.
         /// </summary>
-        private Task<object> GetFileResult(global::NetVips.Image saveableImage, IRequest fullRequest, IHttpResultFactory resultFactory)
+        private Task<object> GetFileResult(global::NetVips.Image image, IRequest fullRequest, IHttpResultFactory resultFactory)
         {
-            if (saveableImage == null)
+            if (image == null)
             {
                 throw new ArgumentNullException("image");
             }
@@ -133,7 +132,7 @@ namespace CoverArt.NetVips
             string outputPath = Path.Combine(_appPaths.TempDirectory, Guid.NewGuid().ToString() + ".png");
             _fileSystem.CreateDirectory(Path.GetDirectoryName(outputPath));
             // The .png suffix makes NetVips save the file as PNG.
-            saveableImage.WriteToFile(outputPath, null);
+            image.WriteToFile(outputPath, null);
 
             // FileShareMode.Read lets concurrent readers open the same file while it is being
             // served.
