@@ -1,6 +1,5 @@
 namespace CoverArt.Skia
 {
-    using System.Collections.Generic;
     using MediaBrowser.Controller.Drawing;
     using MediaBrowser.Controller.Entities;
     using MediaBrowser.Model.Entities;
@@ -19,9 +18,9 @@ namespace CoverArt.Skia
             ProfileDefinition profile = Plugin.Config.GetProfile(item.Path);
             // The kind comes from the runtime class name, so the concrete item subclass decides
             // it.
-            var entityType = CommonHelper.GetCAItemType(item.GetType().Name);
+            var itemType = CommonHelper.GetCAItemType(item.GetType().Name);
             // The overlay kind is fixed to "Banner"; no extra bitmaps are passed.
-            return this.EnhanceImage(originalImage, profile, entityType, "Banner", item, (List<SKBitmap>)null);
+            return EnhanceImage(originalImage, profile, itemType, "Banner", item, null);
         }
     }
 }

@@ -26,7 +26,7 @@ namespace CoverArt.Skia
         /// <summary>
         /// Leaves Name unset and skips LoadInfo, so no frame factories are registered.
         /// </summary>
-        public ImageSet() : base()
+        public ImageSet()
         {
         }
 
@@ -719,8 +719,8 @@ namespace CoverArt.Skia
         {
             using (var paint = new SKPaint())
             {
-                // Alpha FF makes the label fully opaque.
-                paint.Color = SKColor.Parse("#FFF0F8FF");
+                // AliceBlue is fully opaque.
+                paint.Color = SKColors.AliceBlue;
                 SetFontParams(paint, font);
                 paint.TextAlign = SKTextAlign.Center;
                 using (var g = new SKCanvas(bitmap))
@@ -763,8 +763,8 @@ namespace CoverArt.Skia
             
             if (logo != null)
             {
-                var ImageRectangle = new Rectangle(0, 0, wand.Width, wand.Height);
-                wand.DrawImage(logo, ImageRectangle, ImageRectangle);
+                var drawingRect = new Rectangle(0, 0, wand.Width, wand.Height);
+                wand.DrawImage(logo, drawingRect, drawingRect);
             }
             return wand;
         }
