@@ -219,7 +219,7 @@ namespace CoverArt.NetVips
                     return GetCase("SideCase", BDColor, "sc_h264logo");
                 case "WmvSideCase":
                     return GetCase("SideCase",
-                                   new ColorShift {GreenShift = 0.1457286f, RedShift = 0.3718593f}, "sc_wmvlogo");
+                                   WMVColor, "sc_wmvlogo");
                 case "DvdSideCase":
                     return GetCase("SideCase", null, "sc_dvdlogo");
                 case "HddvdSideCase":
@@ -236,22 +236,22 @@ namespace CoverArt.NetVips
                     return GetCase("SideCase", null, "sc_mpglogo");
                 case "AviSideCase":
                     return GetCase("SideCase",
-                                   new ColorShift {GreenShift = 0.3366834f, RedShift = 0.4472362f}, "sc_avilogo");
+                                   AVIColor, "sc_avilogo");
                 case "DvSideCase":
-                    return GetCase("SideCase", new ColorShift {BlueShift = 0.3371859f}, "sc_dvlogo");
+                    return GetCase("SideCase", DVColor, "sc_dvlogo");
                 case "MovSideCase":
                     return GetCase("SideCase",
-                                   new ColorShift {GreenShift = 0.125f, BlueShift = 0.32f}, "sc_movlogo");
+                                   BDColor, "sc_movlogo");
 
                 //Addition
                 case "SeasonSideCase":
-                    return GetCase("SideCase", new ColorShift {BlueShift = 0.3371859f}, "sc_seasonlogo");
+                    return GetCase("SideCase", TVColor, "sc_seasonlogo");
                 case "SeriesSideCase":
-                    return GetCase("SideCase", new ColorShift {BlueShift = 0.3371859f}, "sc_serieslogo");
+                    return GetCase("SideCase", TVColor, "sc_serieslogo");
                 case "SpecialsSideCase":
-                    return GetCase("SideCase", new ColorShift {BlueShift = 0.3371859f}, "sc_specialslogo");
+                    return GetCase("SideCase", TVColor, "sc_specialslogo");
                 case "TrailerSideCase":
-                    return GetCase("SideCase", new ColorShift {RedShift = 0.08492468f, BlueShift = 0.04572862f, GreenShift = 0.1608041f}, "sc_trailerlogo");
+                    return GetCase("SideCase", TrailerColor, "sc_trailerlogo");
                 case "BoxsetSideCase":
                     return GetCase("SideCase", BoxSetColor, "sc_boxsetlogo");
                 case "GameSideCase":
@@ -268,41 +268,41 @@ namespace CoverArt.NetVips
                     // A null shift means the plain "c3d_case" resource is used as the frame.
                     return GetCase("c3d_case", null, "dvdlogo");
                 case "BdCase3D":
-                    return GetCase("c3d_case", new ColorShift {GreenShift = 0.125f, BlueShift = 0.32f}, "bdlogo");
+                    return GetCase("c3d_case", BDColor, "bdlogo");
                 case "UhdCase3D":
                     return GetCase("c3d_case", null, "4kuhdlogo");
                 case "HevcCase3D":
                     return GetCase("c3d_case", null, "hevclogo");
                 case "SeasonCase3D":
-                    return GetCase("c3d_case", new ColorShift {BlueShift = 0.3371859f}, "seasonlogo");
+                    return GetCase("c3d_case", TVColor, "seasonlogo");
                 case "SeriesCase3D":
-                    return GetCase("c3d_case", new ColorShift {BlueShift = 0.3371859f}, "tvserieslogo");
+                    return GetCase("c3d_case", TVColor, "tvserieslogo");
                 case "SpecialsCase3D":
-                    return GetCase("c3d_case", new ColorShift {BlueShift = 0.3371859f}, "specialslogo");
+                    return GetCase("c3d_case", TVColor, "specialslogo");
                 case "TrailerCase3D":
-                    return GetCase("c3d_case", new ColorShift { RedShift = 0.08492468f, BlueShift = 0.04572862f, GreenShift = 0.1608041f }, "trailerlogo");
+                    return GetCase("c3d_case", TrailerColor, "trailerlogo");
                 case "BoxsetCase3D":
-                    return GetCase("c3d_case", new ColorShift {RedShift = 0.08492468f, BlueShift = 0.04572862f, GreenShift = 0.1608041f}, "boxsetlogo");
+                    return GetCase("c3d_case", BoxSetColor, "boxsetlogo");
                 case "DivxCase3D":
-                    return GetCase("c3d_case", new ColorShift {GreenShift = 0.125f, BlueShift = 0.32f}, "divxlogo");
+                    return GetCase("c3d_case", BDColor, "divxlogo");
                 case "MovCase3D":
-                    return GetCase("c3d_case", new ColorShift {GreenShift = 0.125f, BlueShift = 0.32f}, "movlogo");
+                    return GetCase("c3d_case", BDColor, "movlogo");
                 case "XvidCase3D":
                     return GetCase("c3d_case", new ColorShift {GreenShift = 0.125f, BlueShift = 0.32f}, "xvidlogo");
                 case "H264Case3D":
-                    return GetCase("c3d_case", new ColorShift {GreenShift = 0.125f, BlueShift = 0.32f}, "h264logo");
+                    return GetCase("c3d_case", BDColor, "h264logo");
                 case "MkvCase3D":
-                    return GetCase("c3d_case", new ColorShift {GreenShift = 0.125f, BlueShift = 0.32f}, "mkvlogo");
+                    return GetCase("c3d_case", BDColor, "mkvlogo");
                 case "MpegCase3D":
                     return GetCase("c3d_case", null, "mpglogo");
                 case "AviCase3D":
                     return GetCase("c3d_case",
-                                   new ColorShift {GreenShift = 0.3366834f, RedShift = 0.4472362f}, "avilogo");
+                                   AVIColor, "avilogo");
                 case "WmvCase3D":
                     return GetCase("c3d_case",
-                                   new ColorShift {GreenShift = 0.1457286f, RedShift = 0.3718593f}, "wmvlogo");
+                                   WMVColor, "wmvlogo");
                 case "DvCase3D":
-                    return GetCase("c3d_case", new ColorShift {BlueShift = 0.3371859f}, "dvlogo");
+                    return GetCase("c3d_case", DVColor, "dvlogo");
                 case "StdSpineCase3D":
                     // The standard spine is the bare resource, with no colour shift and no logo.
                     return GetCachedResource("spine_case");
@@ -311,41 +311,41 @@ namespace CoverArt.NetVips
                 case "DvdSpineCase3D":
                     return GetCase("spine_case", null, "dvdlogo");
                 case "BdSpineCase3D":
-                    return GetCase("spine_case", new ColorShift {GreenShift = 0.125f, BlueShift = 0.32f}, "bdlogo");
+                    return GetCase("spine_case", BDColor, "bdlogo");
                 case "UhdSpineCase3D":
                     return GetCase("spine_case", null, "4kuhdlogo");
                 case "HevcSpineCase3D":
                     return GetCase("spine_case", null, "hevclogo");
                 case "SeasonSpineCase3D":
-                    return GetCase("spine_case", new ColorShift {BlueShift = 0.3371859f}, "seasonlogo");
+                    return GetCase("spine_case", TVColor, "seasonlogo");
                 case "SeriesSpineCase3D":
-                    return GetCase("spine_case", new ColorShift {BlueShift = 0.3371859f}, "tvserieslogo");
+                    return GetCase("spine_case", TVColor, "tvserieslogo");
                 case "SpecialsSpineCase3D":
-                    return GetCase("spine_case", new ColorShift {BlueShift = 0.3371859f}, "specialslogo");
+                    return GetCase("spine_case", TVColor, "specialslogo");
                 case "TrailerSpineCase3D":
-                    return GetCase("spine_case", new ColorShift { RedShift = 0.08492468f, BlueShift = 0.04572862f, GreenShift = 0.1608041f }, "trailerlogo");
+                    return GetCase("spine_case", TrailerColor, "trailerlogo");
                 case "BoxsetSpineCase3D":
-                    return GetCase("spine_case", new ColorShift { RedShift = 0.08492468f, BlueShift = 0.04572862f, GreenShift = 0.1608041f }, "boxsetlogo");
+                    return GetCase("spine_case", BoxSetColor, "boxsetlogo");
                 case "DivxSpineCase3D":
-                    return GetCase("spine_case", new ColorShift {GreenShift = 0.125f, BlueShift = 0.32f}, "divxlogo");
+                    return GetCase("spine_case", BDColor, "divxlogo");
                 case "MovSpineCase3D":
-                    return GetCase("spine_case", new ColorShift {GreenShift = 0.125f, BlueShift = 0.32f}, "movlogo");
+                    return GetCase("spine_case", BDColor, "movlogo");
                 case "XvidSpineCase3D":
                     return GetCase("spine_case", new ColorShift {GreenShift = 0.125f, BlueShift = 0.32f}, "xvidlogo");
                 case "H264SpineCase3D":
-                    return GetCase("spine_case", new ColorShift {GreenShift = 0.125f, BlueShift = 0.32f}, "h264logo");
+                    return GetCase("spine_case", BDColor, "h264logo");
                 case "MkvSpineCase3D":
-                    return GetCase("spine_case", new ColorShift {GreenShift = 0.125f, BlueShift = 0.32f}, "mkvlogo");
+                    return GetCase("spine_case", BDColor, "mkvlogo");
                 case "MpegSpineCase3D":
                     return GetCase("spine_case", null, "mpglogo");
                 case "AviSpineCase3D":
                     return GetCase("spine_case",
-                                   new ColorShift {GreenShift = 0.3366834f, RedShift = 0.4472362f}, "avilogo");
+                                   AVIColor, "avilogo");
                 case "WmvSpineCase3D":
                     return GetCase("spine_case",
-                                   new ColorShift {GreenShift = 0.1457286f, RedShift = 0.3718593f}, "wmvlogo");
+                                   WMVColor, "wmvlogo");
                 case "DvSpineCase3D":
-                    return GetCase("spine_case", new ColorShift {BlueShift = 0.3371859f}, "dvlogo");
+                    return GetCase("spine_case", DVColor, "dvlogo");
                 case "Sapphire":
                     // Sapphire is the DiamondNS frame with a colour shift and the "BlankOverlay"
                     // resource laid over it.
