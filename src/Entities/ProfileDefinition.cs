@@ -311,7 +311,6 @@ namespace CoverArt.Entities
         {
             if (item == null) { return ""; }
             BaseImageSet imageSet;
-            BaseItem baseItem = item;
             if (imageType == ImageType.Thumb)
             {
                 imageSet = GetImageSet("Thumb");
@@ -366,7 +365,7 @@ namespace CoverArt.Entities
             }
             else
             {
-                imageSet = GetImageSet(Plugin.GetDisplayMediaType(baseItem) ?? item.GetType().Name);
+                imageSet = GetImageSet(Plugin.GetDisplayMediaType(item) ?? item.GetType().Name);
             }
             return imageSet.Name + imageSet.Rotation;
         }
