@@ -1042,17 +1042,17 @@ namespace CoverArt.NetVips
                 case "SideCaseCDs":
                 case "FlatCaseCDs":
                 case "DiamondCDs":
-                    int x2 = realImage.Width;
-                    int y2 = realImage.Height;
+                    int width = realImage.Width;
+                    int height = realImage.Height;
 
-                    int cdHeight = y2 / 6;
+                    int cdHeight = height / 6;
                     int vSpacing = cdHeight / 2;
                     // The child images only set the count here; blank disc art is drawn in their
                     // place. Example: a 600x900 cover with 3 children gives cdHeight 150 and
                     // spacing 75, so the first disc sits at x = 600 - 225 - 150 = 225 and y = 900
                     // - 150 - 75 = 675.
-                    int cdFromRight = x2 - (rootImages.Count * vSpacing) - cdHeight;
-                    int cdFromTop = style == "SapphireCDs" ? y2 - cdHeight - vSpacing / 2 : y2 - cdHeight - vSpacing;
+                    int cdFromRight = width - (rootImages.Count * vSpacing) - cdHeight;
+                    int cdFromTop = style == "SapphireCDs" ? height - cdHeight - vSpacing / 2 : height - cdHeight - vSpacing;
                     int cnt = 0;
 
                     // At most six discs are drawn.
